@@ -1,0 +1,7 @@
+namespace Melbevia.Retail.IntegrationAgent.Platform.Configuration
+{
+    public interface IConfigurator
+    {
+        void Configure(IConfigurable configurable);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Melbevia.Retail.CounterPointCore
+{
+    internal class InstanceConfigXml
+    {
+        public const string IntegrationAgentWebServiceUriElem = "IntegrationAgentWebServiceUri";
+    }
+}

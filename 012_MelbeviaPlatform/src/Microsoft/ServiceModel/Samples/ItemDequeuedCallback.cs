@@ -1,0 +1,4 @@
+namespace Microsoft.ServiceModel.Samples
+{
+    internal delegate void ItemDequeuedCallback();
+}

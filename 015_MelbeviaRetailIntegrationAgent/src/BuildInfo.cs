@@ -1,0 +1,4 @@
+internal static class BuildInfo
+{
+    public const string Version = "2.0.7.0";
+}

@@ -1,0 +1,9 @@
+using Melbevia.Connect;
+
+namespace Melbevia.Retail.IntegrationAgent
+{
+    public interface IPackageHandler
+    {
+        void HandlePackage(Package package);
+    }
+}

@@ -1,0 +1,11 @@
+namespace Melbevia.Retail.IntegrationAgent
+{
+    public interface IServiceApplication
+    {
+        bool Initialize(IServiceApplicationContext appContext);
+
+        bool Start();
+
+        bool Stop();
+    }
+}

@@ -28,6 +28,13 @@ namespace Melbevia.Retail.IntegrationAgent.Contracts
         {
             get { return _serviceModuleChildren; }
         }
+
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            _serviceAppChildren = new List<ServiceAppInfo>();
+            _serviceModuleChildren = new List<ServiceModuleInfo>();
+        }
     }
 
     [DataContract]

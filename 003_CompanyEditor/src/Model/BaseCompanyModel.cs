@@ -281,7 +281,7 @@ namespace CompanyEditor.Model
                 if (_deleteCommand == null)
                 {
                     _deleteCommand = new RelayCommand(param => this.OnDeleteCommand(),
-                                                    param => this.CanAdd);
+                                                    param => this.CanDelete);
                 }
 
                 return _deleteCommand;

@@ -356,7 +356,7 @@ namespace Melbevia.Platform.Logging.LogViewer
                         {
                             case WebServicesEventType.Request:
                                 // Chunk 7'ish, The Parameter list or the URL, in the form "... URLPARAM1=value, ..., URLPARAM10=value, URL=http://..."
-                                string[] consumerlist = eventchunks[ct].Split(CHUNK_DELIMITER);
+                                string[] consumerlist = (eventchunks.Length == 4 && ct < 3 ? eventchunks[ct] + " " + eventchunks[ct + 1] : eventchunks[ct]).Split(CHUNK_DELIMITER);
                                 if (consumerlist != null && consumerlist.Length >= 2)
                                 {
                                     // When there are only two, NO Params, just return URL

@@ -133,7 +133,7 @@ namespace Melbevia.Platform.Logging.LogViewer
         }
 
         /// <summary>
-        /// Source name passed to every m_Log call in this form.
+        /// Source name passed to every logging call in this form.
         /// </summary>
         private string                          ModuleName                  = "LogViewer";
         /// <summary>
@@ -186,7 +186,7 @@ namespace Melbevia.Platform.Logging.LogViewer
 
             // Setup logging
             LoggingFactory.InitializeLogging();
-            // m_Log must exist before LoadPathEntries runs, because that method logs configuration
+            // Logging must be set up before LoadPathEntries runs, because that method logs configuration
             // failures.
             m_Log = LoggingFactory.GetLogger();
 
@@ -1424,7 +1424,7 @@ namespace Melbevia.Platform.Logging.LogViewer
                     m_LogViewerConfig.ConfigNode = configNode;
                     if(m_LogViewerConfig.ReadConfiguration() == false)
                     {
-                        m_Log.Error(ModuleName, LoggingLevel.IMPORTANT, 0, "Unable to retrieve Log Viewer configuration: {0}", m_LogViewerConfig.LastResult);
+                        LoggingFactory.ErrorMessage(ModuleName, LoggingLevel.IMPORTANT, 0, "Unable to retrieve Log Viewer configuration: {0}", new object[] { m_LogViewerConfig.LastResult });
                         NoError = false;
                     }
                     else
@@ -1450,13 +1450,13 @@ namespace Melbevia.Platform.Logging.LogViewer
                 }
                 else
                 {
-                    m_Log.Warn(ModuleName, LoggingLevel.IMPORTANT, 0, "Unable to parse the LogViewerConfig node");
+                    LoggingFactory.WarningMessage(ModuleName, LoggingLevel.IMPORTANT, 0, "Unable to parse the LogViewerConfig node", null);
                     NoError = false;
                 }
             }
             catch(System.Xml.XmlException ex)
             {
-                m_Log.Error(ModuleName, LoggingLevel.IMPORTANT, 0, "XmlException loading Log Viewer config: {0}", ex.Message);
+                LoggingFactory.ErrorMessage(ModuleName, LoggingLevel.IMPORTANT, 0, "XmlException loading Log Viewer config: {0}", new object[] { ex.Message });
                 // The null owner lets the box show even though this runs from the constructor,
                 // before the form is visible.
                 MessageBox.Show(null, @"XmlException loading Log Viewer configuration. Please verify that the .config file for the application is available." , "Missing or invalid .config file", MessageBoxButtons.OK, MessageBoxIcon.Hand);

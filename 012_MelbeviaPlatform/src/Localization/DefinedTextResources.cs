@@ -14,7 +14,7 @@ namespace Melbevia.Platform.Localization
 
 	    public static TextResourceDefinition[] TextResources = new TextResourceDefinition[] 
 	    {
-		    new TextResourceDefinition("Melbevia.Platform.Localization.TextLiterals", "Melbevia.Platform.Localization"),
+		    new TextResourceDefinition("Melbevia.Platform.Localization.TextLiterals", "Melbevia.Connect.Platform"),
 	    };
     }
 }

@@ -101,7 +101,7 @@ namespace Melbevia.Platform.Localization
             {
                 try
                 {
-                    ITextManager textManager = (ITextManager)AppContext.GetContext().GetObject("TextManager", typeof(ITextManager));
+                    ITextManager textManager = (ITextManager)Melbevia.Platform.Runtime.AppContext.GetContext().GetObject("TextManager", typeof(ITextManager));
                     string fmtString = null;
                     if (textManager != null)
                     {

@@ -39,6 +39,38 @@ namespace Melbevia.Platform.Logging
 		}
 
 		/// <summary>
+		/// Logs a UI event of the sender, when logging is enabled, as the text of a :UI: line of the log
+		/// viewer: "Sender:name, EventAction:event, SenderType:type, Location:x,y, SenderParams:params".
+		/// It is written raw (at debug level, without the message id prefix) so that the viewer can split it.
+		/// </summary>
+		/// <param name="sender">The control that raised the event.</param>
+		/// <param name="eventType">The event raised.</param>
+		/// <param name="parameters">The event's parameters, e.g. the key pressed.</param>
+		public static void LogEvent( object sender, EventCaptureEventType eventType, params object[] parameters )
+		{
+			if ( !s_LoggingEnabled )
+			{
+				return;
+			}
+
+			if ( s_Logger == null )
+			{
+				s_Logger = GetLogger();
+			}
+
+			if ( s_Logger != null )
+			{
+				Type senderType = ( sender != null ) ? sender.GetType() : null;
+				Control control = sender as Control;
+				System.Drawing.Point location = ( control != null ) ? control.Location : System.Drawing.Point.Empty;
+
+				s_Logger.Raw( "Sender:{0}, EventAction:{1}, SenderType:{2}, Location:{3},{4}, SenderParams:{5}",
+					GetSenderObjectName( sender, senderType ), eventType, ( senderType != null ) ? senderType.FullName : "Unknown",
+					location.X, location.Y, FormatParameters( sender, senderType, parameters ) );
+			}
+		}
+
+		/// <summary>
 		/// Gets a logger using the name set in the properties, if any.
 		/// </summary>
 		/// <returns>Logger instance, if any.</returns>

@@ -19,7 +19,7 @@ namespace Melbevia.Platform.Logging
 		public static void Initialize( String filename )
 		{
 			DotNetLoggingManager.Configure( filename );
-			LoggingFactory.InitializeLogging();
+			LoggingFactory.InitializeLogging( typeof( DotNetLoggingProvider ).Assembly.FullName, typeof( DotNetLoggingProvider ).FullName );
 		}
 
 		/// <summary>

@@ -57,7 +57,7 @@ namespace Melbevia.Platform.WcfTransport
             {
                 foreach (ServiceAssemblyConfig assembly in this._assemblies)
                 {
-                    if (assembly.Location == this._location || assembly.Location == ServiceAssemblyDeploymentLocation.Both)
+                    if ((assembly.Location & this._location) != 0 || assembly.Location == ServiceAssemblyDeploymentLocation.Both)
                     {
                         if (assembly.Usage == registryUsage || assembly.Usage == ServiceAssemblyRegistryUsage.BothRegistries)
                         {

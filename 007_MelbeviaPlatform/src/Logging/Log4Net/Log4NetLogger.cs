@@ -4,6 +4,9 @@ using log4net;
 using log4net.Core;
 using System.Diagnostics;
 
+// Melbevia.Connect.Platform's IxsaVanLoggingProvider hands out this logger too
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Melbevia.Connect.Platform")]
+
 namespace Melbevia.Platform.Logging.Log4Net
 {
     /// <summary>

@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Xml;
 
 using Melbevia.Platform.Security;
+using Melbevia.Platform.Configuration;
 using DataAccessHelper = Microsoft.ApplicationBlocks.Data.SqlCeHelper;
 
 namespace Melbevia.Platform.DataAccess.SqlCe

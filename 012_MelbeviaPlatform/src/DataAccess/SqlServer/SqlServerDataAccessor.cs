@@ -9,6 +9,7 @@ using System.Runtime.Remoting;
 
 using Microsoft.ApplicationBlocks.Data;
 using Melbevia.Platform;
+using Melbevia.Platform.Configuration;
 using Melbevia.Platform.Runtime;
 
 namespace Melbevia.Platform.DataAccess.SqlServer

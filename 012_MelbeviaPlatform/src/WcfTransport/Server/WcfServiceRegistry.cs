@@ -28,7 +28,7 @@ namespace Melbevia.Platform.WcfTransport.Server
 
 			_serviceUri = UriResolver.ResolveUri(transportScheme, hostAddress, port);
 			_log.Info("Registering services on {0}", _serviceUri);
-			Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+			System.Configuration.Configuration config = System.Configuration.ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
 			if (config != null)
 			{
 				ConfigurationSectionGroup sectionGroup = config.GetSectionGroup("system.serviceModel");
@@ -216,10 +216,10 @@ namespace Melbevia.Platform.WcfTransport.Server
 				Uri address = null;
 
 				//Check for App.Config address mapping
-				string newAddress = ConfigurationManager.AppSettings[serviceInterface.FullName];
+				string newAddress = System.Configuration.ConfigurationManager.AppSettings[serviceInterface.FullName];
 				if (newAddress == null)
 				{
-					newAddress = ConfigurationManager.AppSettings[serviceInterface.FullName + ".Service"];
+					newAddress = System.Configuration.ConfigurationManager.AppSettings[serviceInterface.FullName + ".Service"];
 				}
 
 				if (newAddress != null)
@@ -450,7 +450,7 @@ namespace Melbevia.Platform.WcfTransport.Server
 					waiting = 0;
 					foreach (IAsyncResult result in list)
 					{
-						if (!result.IsCompleted)
+						if (result != null && !result.IsCompleted)
 						{
 							waiting++;
 							result.AsyncWaitHandle.WaitOne(500, false);

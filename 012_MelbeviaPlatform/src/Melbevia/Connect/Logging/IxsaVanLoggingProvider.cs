@@ -1,3 +1,4 @@
+using System.IO;
 using System.Xml;
 using System.Configuration;
 using Melbevia.Platform.Configuration;
@@ -52,6 +53,31 @@ namespace Melbevia.Connect.Logging
 			{
 				IxsaVanLoggingConfigurator configurator = new IxsaVanLoggingConfigurator(config);
 				return this.InitializeLogging(configurator);
+			}
+			return false;
+		}
+
+		public bool InitializeLogging(string configFileName)
+		{
+			XmlDocument document = new XmlDocument();
+			document.Load(configFileName);
+			return InitializeLogging(document);
+		}
+
+		public bool InitializeLogging(Stream configStream)
+		{
+			XmlDocument document = new XmlDocument();
+			document.XmlResolver = null;
+			document.Load(configStream);
+			return InitializeLogging(document);
+		}
+
+		private bool InitializeLogging(XmlDocument document)
+		{
+			XmlElement config = document.SelectSingleNode("//log4net") as XmlElement;
+			if (config != null)
+			{
+				return this.InitializeLogging(new IxsaVanLoggingConfigurator(config));
 			}
 			return false;
 		}

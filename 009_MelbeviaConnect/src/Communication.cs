@@ -12,7 +12,6 @@ using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Web;
-using Melbevia.Connect.Service;
 using Melbevia.Platform.WcfTransport;
 using Melbevia.Connect.Wcf.Bindings;
 using Melbevia.Platform;

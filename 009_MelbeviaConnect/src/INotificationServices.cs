@@ -3,7 +3,6 @@
  * sessions are not allowed, so each notification stands alone and the sender gets no reply.
  */
 using System.ServiceModel;
-using Melbevia.Connect.Service;
 using Melbevia.Platform.WcfTransport;
 using Melbevia.Connect.Wcf.Bindings;
 

@@ -6,7 +6,6 @@
  */
 using System;
 using System.ServiceModel;
-using Melbevia.Connect.Service;
 using Melbevia.Platform.WcfTransport;
 using Melbevia.Connect.Wcf.Bindings;
 

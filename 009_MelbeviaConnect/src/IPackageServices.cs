@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
-using Melbevia.Connect.Service;
 using Melbevia.Platform.WcfTransport;
 using Melbevia.Connect.Wcf.Bindings;
 

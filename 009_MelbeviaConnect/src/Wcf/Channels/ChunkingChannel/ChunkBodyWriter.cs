@@ -7,7 +7,6 @@ using System;
 using System.ServiceModel.Channels;
 using System.Xml;
 using Melbevia.Connect;
-using Melbevia.Connect.Platform;
 
 namespace Melbevia.Connect.Wcf.Channels.ChunkingChannel {
     internal class ChunkBodyWriter : BodyWriter {

@@ -727,7 +727,7 @@ namespace Melbevia.Connect.Core
                         throw new InvalidOperationException(String.Format("Error calling GetMessage for {0}. No response object returned.", session.DestinationAddress));
                     }
 
-                    if (getResponse.Status != PackageStatusType.NoPendingMessages)
+                    if (getResponse.Status != PackageStatusType.StatusUpdateComplete)
                     {
                         throw new InvalidOperationException(String.Format("Unexpected status of {0} returned from GetMessage for {1}", getResponse.Status, session.DestinationAddress));
                     }
@@ -945,6 +945,7 @@ namespace Melbevia.Connect.Core
 
                 switch (getMessageResponse.Status)
                 {
+                    case PackageStatusType.NotSupported:
                     case PackageStatusType.NoPendingMessages:
                         keepGoing = false;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Melbevia.Connect.Platform;
 
 namespace Melbevia.Connect.Persistence
 {

@@ -7,7 +7,6 @@ using System.Data;
 using System.Reflection;
 using System.Threading;
 
-using Melbevia.Connect.Platform;
 using Melbevia.Platform.DataAccess;
 using Melbevia.Platform.DataAccess.SqlCe;
 using Melbevia.Platform.Logging;

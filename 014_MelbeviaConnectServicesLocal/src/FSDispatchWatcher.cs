@@ -115,7 +115,7 @@ namespace Melbevia.Connect.Services.Local
                                 {
                                     if (Path.GetExtension(sSourceFile).ToUpper().Contains("DUP") == false)
                                     {
-                                        string sDestinationFile = string.Format(@"{0}\{1}", options.OutboundPackagePath, Path.GetFileName(sSourceFile));
+                                        string sDestinationFile = Path.Combine(options.OutboundPackagePath, Path.GetFileName(sSourceFile));
                                         DispatchFile df = new DispatchFile();
                                         df.SourceFile = sSourceFile;
                                         df.DestinationFile = sDestinationFile;
@@ -157,6 +157,7 @@ namespace Melbevia.Connect.Services.Local
 
 
                         Package pkgTemp = new Package();
+                        pkgTemp.PackageId = Guid.NewGuid();
                         pkgTemp.SenderId = sender.SenderId;
                         pkgTemp.PackageTypeId = item.PackageType.PackageTypeId;
                         pkgTemp.PackageTypeName = item.PackageType.Name;

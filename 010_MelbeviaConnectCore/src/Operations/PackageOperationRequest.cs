@@ -1,6 +1,5 @@
 using System;
 
-using Melbevia.Connect.Core.Operations.OperationDetails;
 
 namespace Melbevia.Connect.Core.Operations
 {

@@ -508,7 +508,7 @@ namespace Melbevia.Connect.Core
 									File.Delete(compressedFilePath);
 									Log.Debug("Deleted compressed file {0}", compressedFilePath);
 								}
-								response.Status = PackageStatusType.Success;
+								response.Status = PackageStatusType.LastPartReceived;
 							}
 							else
 							{

@@ -52,7 +52,11 @@ namespace Melbevia.Connect.Wcf.Bindings
 
             // The order runs top to bottom: the reliable session sits above the encoder, and the
             // transport must come last.
-            bindingElements.Add(this.reliableSessionBe);
+            // Mono has no reliable session (its ReliableSessionBindingElement throws NotImplementedException).
+            if (Type.GetType("Mono.Runtime") == null)
+            {
+                bindingElements.Add(this.reliableSessionBe);
+            }
             bindingElements.Add(this.encodingBe);
             if (!RemoteFileHttpBinding.UseSsl)
             {

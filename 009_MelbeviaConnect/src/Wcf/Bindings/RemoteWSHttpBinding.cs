@@ -38,6 +38,21 @@ namespace Melbevia.Connect.Wcf.Bindings
             Initialize();
         }
 
+        /// <summary>
+        /// Mono's transaction flow channel leaves an open transaction as the calling thread's ambient transaction,
+        /// which the database connections opened later on that thread would join; this binding flows none, so on
+        /// Mono the element is left out.
+        /// </summary>
+        public override System.ServiceModel.Channels.BindingElementCollection CreateBindingElements()
+        {
+            System.ServiceModel.Channels.BindingElementCollection elements = base.CreateBindingElements();
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                elements.Remove<System.ServiceModel.Channels.TransactionFlowBindingElement>();
+            }
+            return elements;
+        }
+
         public static bool UseSsl
         {
             get { return RemoteWSHttpBinding._useSsl; }

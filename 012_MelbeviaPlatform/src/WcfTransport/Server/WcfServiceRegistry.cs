@@ -260,6 +260,13 @@ namespace Melbevia.Platform.WcfTransport.Server
 					_log.Error(errMsg);
 					throw new NullReferenceException(errMsg);
 				}
+				// Mono's HttpListener listens on every address for a wildcard host: listen on the configured host only
+				CustomBinding exactHost = new CustomBinding(binding);
+				if (Type.GetType("Mono.Runtime") != null && exactHost.Elements.Find<HttpTransportBindingElement>() != null)
+				{
+					exactHost.Elements.Find<HttpTransportBindingElement>().HostNameComparisonMode = HostNameComparisonMode.Exact;
+					binding = exactHost;
+				}
 
 				service.AddServiceEndpoint(serviceInterface, binding, address);
 

@@ -344,6 +344,9 @@ namespace Melbevia.Connect.Service
             );
             configurator.Configure(manager);
             manager.RegisterAssemblies(_localServiceRegistry);
+            // Mono's ServiceHost.Open leaves an open transaction scope as the thread's ambient transaction; the
+            // database connections opened later on this thread would join it and hold their locks for good
+            System.Transactions.Transaction.Current = null;
 
             bool useSslRemote = false;
             IConfigurationPersistence configurationPersistence = ProviderFactory.Instance.CreateProvider<IConfigurationPersistence>();
@@ -421,6 +424,8 @@ namespace Melbevia.Connect.Service
             }
 
             manager.RegisterAssemblies(_remoteServiceRegistry);
+            // Mono's ServiceHost.Open leaves an open transaction scope as the thread's ambient transaction
+            System.Transactions.Transaction.Current = null;
         }
 
         private void AddServiceBehaviors(WcfServiceRegistry serviceRegistry)
@@ -692,6 +697,44 @@ namespace Melbevia.Connect.Service
                 defaultConfig.ConnectionDbName = databaseName;
                 defaultConfig.AuthenticationMode = "Integrated";
                 DataConnectionManager.GetDefaultManager().LoadConfiguration(defaultConfig);
+            }
+            else if (dac is Melbevia.Platform.DataAccess.SqlCe.SqlCeDataAccessConfig)
+            {
+                CreateSqlCeDatabase(dac);
+            }
+        }
+
+        /// <summary>
+        /// Creates the SQL CE database file that the config names, with the RC* tables of the schema that ships in
+        /// Melbevia.Connect.Persistence, when the file does not exist yet
+        /// </summary>
+        private void CreateSqlCeDatabase(DataAccessConfig dac)
+        {
+            var connectionString = new System.Data.Common.DbConnectionStringBuilder();
+            connectionString.ConnectionString = dac.FullConnectionString;
+            string databaseFile = (string)connectionString["Data Source"];
+            if (System.IO.File.Exists(databaseFile))
+            {
+                return;
+            }
+            Log.Info("Creating database {0}", System.IO.Path.GetFullPath(databaseFile));
+            System.IO.File.Create(databaseFile).Close();
+
+            string schema;
+            using (var schemaReader = new System.IO.StreamReader(typeof(IPackagePersistence).Assembly.GetManifestResourceStream("Melbevia.Connect.Persistence.Schema.RCTables.sql")))
+            {
+                schema = schemaReader.ReadToEnd();
+            }
+            using (IPersistenceContext persistenceContext = ProviderFactory.Instance.CreateProvider<IPersistenceContext>())
+            {
+                persistenceContext.OpenDBConnection();
+                foreach (string statement in schema.Split(';'))
+                {
+                    if (statement.Trim().Length > 0)
+                    {
+                        persistenceContext.DBConnection.DataAccessor.ExecuteNonQuery(persistenceContext.DBConnection, System.Data.CommandType.Text, statement, null);
+                    }
+                }
             }
         }
 

@@ -73,7 +73,7 @@ namespace Melbevia.Connect.Service
       // Stays empty when the config has no log4net section, so the configurator never receives
       // null.
       string log4NetSectionNode = string.Empty;
-      XmlNode nodeLog4Net = ConfigurationManager.GetSection("log4net") as XmlNode;
+      XmlNode nodeLog4Net = System.Configuration.ConfigurationManager.GetSection("log4net") as XmlNode;
       if (nodeLog4Net != null)
       {
         log4NetSectionNode = nodeLog4Net.OuterXml;
@@ -82,7 +82,7 @@ namespace Melbevia.Connect.Service
       var log4Configurator = new Log4NetLoggingConfigurator(log4NetSectionNode);
       // Logging is set up before either mode starts, so errors from OnStart and OnStop can be
       // logged.
-      LoggingFactory.InitializeLogging("Melbevia.Connect.Platform", "Melbevia.Platform.Logging.Log4Net.Log4NetLoggingProvider", log4Configurator);
+      LoggingFactory.InitializeLogging("LoggingPlatform", "Melbevia.Platform.Logging.Log4Net.Log4NetLoggingProvider", log4Configurator);
 
       string[] args = Environment.GetCommandLineArgs();
       // Index 0 holds the executable path, so args[1] is the first switch; ToLower makes the match

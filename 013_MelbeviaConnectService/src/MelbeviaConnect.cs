@@ -706,19 +706,19 @@ namespace Melbevia.Connect.Service
 
         /// <summary>
         /// Creates the SQL CE database file that the config names, with the RC* tables of the schema that ships in
-        /// Melbevia.Connect.Persistence, when the file does not exist yet
+        /// Melbevia.Connect.Persistence, when the file does not exist yet or is empty (the agent's seed database)
         /// </summary>
         private void CreateSqlCeDatabase(DataAccessConfig dac)
         {
             var connectionString = new System.Data.Common.DbConnectionStringBuilder();
             connectionString.ConnectionString = dac.FullConnectionString;
             string databaseFile = (string)connectionString["Data Source"];
-            if (System.IO.File.Exists(databaseFile))
+            if (System.IO.File.Exists(databaseFile) && new System.IO.FileInfo(databaseFile).Length > 0)
             {
                 return;
             }
             Log.Info("Creating database {0}", System.IO.Path.GetFullPath(databaseFile));
-            System.IO.File.Create(databaseFile).Close();
+            System.IO.File.Open(databaseFile, System.IO.FileMode.OpenOrCreate).Close();
 
             string schema;
             using (var schemaReader = new System.IO.StreamReader(typeof(IPackagePersistence).Assembly.GetManifestResourceStream("Melbevia.Connect.Persistence.Schema.RCTables.sql")))

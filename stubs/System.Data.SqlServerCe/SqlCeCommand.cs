@@ -17,7 +17,7 @@ using Mono.Data.Sqlite;
 
 namespace System.Data.SqlServerCe
 {
-	public sealed class SqlCeCommand : DbCommand
+	public sealed class SqlCeCommand : DbCommand, ICloneable
 	{
 		private static readonly Regex s_Literals = new Regex("('(?:[^']|'')*')");
 		private static readonly Regex s_Now = new Regex(@"(?:\bGETDATE\s*\(\s*\)|\bCURRENT_TIMESTAMP\b)(?:\s*-\s*(\d+(?:\.\d+)?)\b)?", RegexOptions.IgnoreCase);
@@ -82,6 +82,22 @@ namespace System.Data.SqlServerCe
 		protected override DbParameter CreateDbParameter()
 		{
 			return new SqlCeParameter();
+		}
+
+		// A copy with copies of the parameters (Entity Framework makes its commands from a prototype so)
+		public object Clone()
+		{
+			SqlCeCommand command = new SqlCeCommand();
+			command.CommandText = m_CommandText;
+			command.CommandType = m_CommandType;
+			command.CommandTimeout = CommandTimeout;
+			command.m_Connection = m_Connection;
+			command.m_Transaction = m_Transaction;
+			foreach (SqlCeParameter parameter in m_Parameters)
+			{
+				command.m_Parameters.Add(parameter.Clone());
+			}
+			return command;
 		}
 
 		public override int ExecuteNonQuery()

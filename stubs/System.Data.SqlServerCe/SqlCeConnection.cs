@@ -101,6 +101,11 @@ namespace System.Data.SqlServerCe
 			return new SqlCeTransaction(this, SqlCeCommand.Run(() => Inner.BeginTransaction(level)), isolationLevel);
 		}
 
+		protected override DbProviderFactory DbProviderFactory
+		{
+			get { return SqlCeProviderFactory.Instance; }
+		}
+
 		protected override DbCommand CreateDbCommand()
 		{
 			SqlCeCommand command = new SqlCeCommand();

@@ -43,7 +43,7 @@ namespace Melbevia.Retail.CounterPointCore
 
         public void UpdateCompanyInfo()
         {
-            var companyIniFileMgr = (CompanyIniFileMgr) FileManagers.SingleOrDefault(x => x.FileToMonitor == CompanyIniFileMgr.COMPANY_INI_FILENAME);
+            var companyIniFileMgr = (CompanyIniFileMgr) FileManagers.SingleOrDefault(x => x.FileToMonitor == CompanyIniFileMgr.COMPANIES_INI_FILENAME);
             var registrationIniFileMgr = (RegistrationIniFileMgr)FileManagers.SingleOrDefault(x => x.FileToMonitor == RegistrationIniFileMgr.REGISTRATION_INI_FILENAME);
             foreach (var company in Companies)
             {

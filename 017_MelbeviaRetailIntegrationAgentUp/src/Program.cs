@@ -1,5 +1,6 @@
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,13 +31,20 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
                 }
                 AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
                 var packageId = new Guid(args[0]);
-                var updateControllerApp = new UpdateControllerApp(packageId);
-                updateControllerApp.Run();
+                Run(packageId);
             }
             catch (Exception ex)
             {
                 Console.WriteLine("UpdateController: Exception: {0}", ex.Message);
             }
+        }
+        // Mono loads the types a method uses (UpdateControllerApp and its fields' types from CorePlatform) when it
+        // compiles the method: they are used here, after Main has hooked up the embedded assemblies.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void Run(Guid packageId)
+        {
+            var updateControllerApp = new UpdateControllerApp(packageId);
+            updateControllerApp.Run();
         }
         static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {

@@ -36,8 +36,8 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
             try
             {
                 string text3 = Environment.CurrentDirectory;
-                text3 = text3.Substring(0, text3.LastIndexOf("\\"));
-                text3 = text3.Substring(0, text3.LastIndexOf("\\"));
+                text3 = text3.Substring(0, text3.LastIndexOf(Path.DirectorySeparatorChar));
+                text3 = text3.Substring(0, text3.LastIndexOf(Path.DirectorySeparatorChar));
                 UpdateControllerDirectoryConfig directoryConfig = new UpdateControllerDirectoryConfig(text3);
                 Log.Info("Update Controller running from {0} directory.", new object[]
 				{

@@ -63,13 +63,15 @@ namespace Melbevia.Retail.IntegrationAgent.Management
             // instruct domain system to create a new application domain
             // unless the service application is the default integration agent AppDomain
             if (!ServiceAppSystemManager.IsIntegrationAgentServiceApp(ServiceAppDiscoveryInfo.AppName))
-                applicationAppDomain = AppDomain.CreateDomain(ServiceAppDiscoveryInfo.AppName);
+                applicationAppDomain = AppDomain.CreateDomain(ServiceAppDiscoveryInfo.AppName, null, AppDomain.CurrentDomain.SetupInformation);
             else
                 applicationAppDomain = AppDomain.CurrentDomain;
 
-            // if this is not the default app domain, bootstrap manually
-            if (!applicationAppDomain.IsDefaultAppDomain())
+            // if this is not the agent's own app domain, bootstrap manually
+            if (applicationAppDomain != AppDomain.CurrentDomain)
             {
+                applicationAppDomain.SetData(AgentRuntimeApp.ServiceAppDomainDataKey, ServiceAppDiscoveryInfo.AppName);
+
                 // bootstrap the new domain with a new ServiceAppManager instance that activates within its own
                 // domain.
                 var serviceAppBootstrapper = (AppDomainBootstrapper) applicationAppDomain.CreateInstanceAndUnwrap(
@@ -154,7 +156,7 @@ namespace Melbevia.Retail.IntegrationAgent.Management
 
             // unload
             {
-                if (ServiceAppDomain != null && !ServiceAppDomain.IsDefaultAppDomain())
+                if (ServiceAppDomain != null && ServiceAppDomain != AppDomain.CurrentDomain)
                 {
                     AppDomain.Unload(ServiceAppDomain);
                     this.ServiceAppDomain = null;

@@ -89,7 +89,7 @@ namespace Melbevia.Retail.IntegrationAgent.Management
             var currentMethodName = Diag.GetMethodName();
             Diag.LogDebugEnter(Log, currentMethodName);
 
-            List<ServiceAppMetadata> discoveredApps = null;
+            List<ServiceAppMetadata> discoveredApps = new List<ServiceAppMetadata>();
 
             try
             {
@@ -559,7 +559,7 @@ namespace Melbevia.Retail.IntegrationAgent.Management
             var serviceAppControlManager = GetServiceAppControlManagerByName(serviceAppName);
             if (serviceAppControlManager != null)
             {
-                serviceAppControlManager.ServiceAppManager.Start();
+                serviceAppControlManager.Start();
                 result = true;
             }
             else

@@ -14,7 +14,7 @@ namespace Melbevia.Retail.IntegrationAgent.Packages
         {
             if (!_packageHandlerDict.ContainsKey(packageTypeName))
                 _packageHandlerDict.Add(packageTypeName, new[] {packageHandler}.ToList());
-            else
+            else if (!_packageHandlerDict[packageTypeName].Contains(packageHandler))
                 _packageHandlerDict[packageTypeName].Add(packageHandler);
         }
 

@@ -3,7 +3,6 @@ using Melbevia.Retail.IntegrationAgent.Platform;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using Melbevia.Connect;
-using Melbevia.Connect.Persistence.Constants;
 using Melbevia.Connect.Services.Local;
 
 namespace Melbevia.Retail.IntegrationAgent.Packages

@@ -11,7 +11,7 @@ namespace Melbevia.Retail.IntegrationAgent.Runtime
         private const string InboxDirectoryName = "Inbox";
         private const string OutboxDirectoryName = "Outbox";
 
-        public string BaseDirectory { get { return BinDirectory.Substring(0, BinDirectory.LastIndexOf("\\")); } }
+        public string BaseDirectory { get { return Path.GetDirectoryName(BinDirectory); } }
 
         public string BinDirectory { get; internal set; }
 

@@ -225,7 +225,7 @@ namespace Melbevia.Retail.IntegrationAgent.Runtime
                     XmlNode filenode = node.SelectSingleNode("param[@name='File']");
                     XmlAttribute atr = filenode.Attributes["value"];
                     string str = atr.Value;
-                    int ind = str.LastIndexOf("\\");
+                    int ind = str.LastIndexOfAny(new[] { '\\', '/' });
                     
                     string appName = AppName;
                     if (ServiceAppSystemManager.IsIntegrationAgentServiceApp(AppName))
@@ -291,7 +291,7 @@ namespace Melbevia.Retail.IntegrationAgent.Runtime
             _agentServices = agentServices;
 
             AgentRuntimeApp agentRuntimeApp = null;
-            if (!AppDomain.CurrentDomain.IsDefaultAppDomain())
+            if (AgentRuntimeApp.IsServiceAppDomain)
             {
                 agentRuntimeApp = new AgentRuntimeApp(entryAssemblyFileName);
                 agentRuntimeApp.Initialize();

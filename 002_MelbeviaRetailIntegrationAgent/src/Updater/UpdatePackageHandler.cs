@@ -1,5 +1,4 @@
 using Melbevia.Connect;
-using Melbevia.Connect.Platform;
 using Melbevia.Retail.IntegrationAgent.Management;
 using Melbevia.Retail.IntegrationAgent.Platform;
 using Melbevia.Retail.IntegrationAgent.Runtime;

@@ -10,7 +10,7 @@ using System.Security.Cryptography;
 using Melbevia.Retail.IntegrationAgent.Contracts;
 using Melbevia.Retail.IntegrationAgent.Platform;
 using Melbevia.Retail.IntegrationAgent.Runtime;
-using Melbevia.Retail.IntegrationAgent.Runtime.AgentRuntimeApp;
+using static Melbevia.Retail.IntegrationAgent.Runtime.AgentRuntimeApp;
 using Melbevia.Retail.IntegrationAgent.Runtime.DataModel;
 using System.ServiceModel;
 using Melbevia.Retail.IntegrationAgent.Runtime.IntegrationAgentWebService;
@@ -358,7 +358,7 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
                 {
                     PackageId = packageId,
                     SenderId = senderId,
-                    PackageTypeId = (int)PackageType.AppUpdate,
+                    PackageTypeId = entities.RCPackageTypes.First(o => o.Name == "UpdatePackage").PackageTypeId,
                     PayloadTypeId = (int)PayloadType.URI,
                     PayloadPath = payloadPath,
                     ReceiptId = receiptId,

@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("Agent.Tests")]
+[assembly: InternalsVisibleTo("UpdateController")]

@@ -1,3 +1,4 @@
+using System;
 using System.ServiceProcess;
 
 namespace Melbevia.Retail.IntegrationAgent.Platform
@@ -7,6 +8,7 @@ namespace Melbevia.Retail.IntegrationAgent.Platform
         // Methods
         void Start();
         void Stop();
+        void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout);
 
 
         bool CanStop

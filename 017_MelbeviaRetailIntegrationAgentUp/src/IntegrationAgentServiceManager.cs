@@ -27,7 +27,7 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
                 {
                     TimeSpan timeout = TimeSpan.FromSeconds(30.0);
                     this._serviceControllerHelper.Stop();
-                    (this._serviceControllerHelper as ServiceController).WaitForStatus(ServiceControllerStatus.Stopped, timeout);
+                    this._serviceControllerHelper.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
                     flag = (this._serviceControllerHelper.Status == ServiceControllerStatus.Stopped);
                 }
                 catch (Exception ex)
@@ -75,7 +75,7 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
             {
                 TimeSpan timeout = TimeSpan.FromSeconds(30.0);
                 this._serviceControllerHelper.Start();
-                (this._serviceControllerHelper as ServiceController).WaitForStatus(ServiceControllerStatus.Running, timeout);
+                this._serviceControllerHelper.WaitForStatus(ServiceControllerStatus.Running, timeout);
                 flag = (this._serviceControllerHelper.Status == ServiceControllerStatus.Running);
             }
             catch (Exception ex)

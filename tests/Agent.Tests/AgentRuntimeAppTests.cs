@@ -4,6 +4,9 @@ using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
+using Melbevia.Connect;
+using Melbevia.Connect.Persistence;
+using Melbevia.Connect.Services.Local;
 using Melbevia.Retail.IntegrationAgent.Proxy.LocalAgentSvc;
 using Melbevia.Retail.IntegrationAgent.Runtime;
 using Xunit;
@@ -20,8 +23,13 @@ namespace Agent.Tests
         {
             App = new AgentRuntimeApp(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Agent.Tests.dll"));
             Initialized = App.Initialize();
-            if (Initialized)
-                App.Start();
+            if (!Initialized)
+                return;
+            // the host, as the README configures it through Connect's IConfigurationServices
+            var configuration = new ConfigurationServices();
+            if (configuration.GetPackageDestinationByName("MelbeviaHost") == null)
+                configuration.UpdatePackageDestination(new PackageDestination { DestinationName = "MelbeviaHost", Url = "http://127.0.0.1:8200/" });
+            App.Start();
         }
 
         public AgentRuntimeApp App { get; private set; }
@@ -37,6 +45,38 @@ namespace Agent.Tests
             for (var watch = Stopwatch.StartNew(); siteKeyList == null && watch.Elapsed < TimeSpan.FromSeconds(30); Thread.Sleep(200))
                 siteKeyList = App.ServiceAppSystemManager.GetContext("MelbeviaIntegrationAgent", "SiteKeyList");
             return siteKeyList;
+        }
+
+        /// <summary>
+        /// Stores a package from the host as Connect's receive does (ContactManager.ReceiveNewMessage).
+        /// </summary>
+        public Guid Receive(string packageTypeName, string payload)
+        {
+            var package = new Package { PackageId = Guid.NewGuid(), PackageTypeName = packageTypeName, PayloadTypeId = PayloadType.Message, Payload = payload, SenderId = "MelbeviaHost", Status = PackageStatusType.ReceiveSucceeded };
+            using (var context = ProviderFactory.Instance.CreateProvider<IPersistenceContext>())
+            using (var transaction = context.CreateTransactionScope())
+            {
+                context.OpenDBConnection();
+                ProviderFactory.Instance.CreateProvider<IPackagePersistence>().ReceivePackage(context, package);
+                transaction.Complete();
+            }
+            return package.PackageId;
+        }
+
+        /// <summary>
+        /// The inbound package's status once it is no longer New (the incoming package check runs 15 s after
+        /// the start, then every 60 s), waited for.
+        /// </summary>
+        public PackageStatusType WaitForInboundStatus(Guid packageId)
+        {
+            var status = PackageStatusType.New;
+            for (var watch = Stopwatch.StartNew(); status == PackageStatusType.New && watch.Elapsed < TimeSpan.FromSeconds(90); Thread.Sleep(500))
+                using (var context = ProviderFactory.Instance.CreateProvider<IPersistenceContext>())
+                {
+                    context.OpenDBConnection();
+                    status = ProviderFactory.Instance.CreateProvider<IPackagePersistence>().GetPackageInbound(context, packageId).Status;
+                }
+            return status;
         }
 
         public void Dispose()
@@ -77,6 +117,25 @@ namespace Agent.Tests
             client.LoadAndStartServiceApplication("SampleServiceApp");
 
             Assert.Equal(SampleSiteKeyList, _agent.WaitForSiteKeyList());
+        }
+
+        [Fact]
+        public void HandsInboundPackagesToTheirServiceApplicationAndAcknowledgesThem()
+        {
+            Guid orderId = _agent.Receive("SampleOrder", "<SampleOrder Number=\"1\"/>");
+            Guid echoId = _agent.Receive("SystemMessage", "<SampleServiceApp Command=\"Echo\"><Parameters/></SampleServiceApp>");
+
+            // the sample's handler and system message processor acknowledged them (with a status package to the host)
+            Assert.Equal(PackageStatusType.Success, _agent.WaitForInboundStatus(orderId));
+            Assert.Equal(PackageStatusType.Success, _agent.WaitForInboundStatus(echoId));
+            // and the handler's answer is stored for the host
+            using (var context = ProviderFactory.Instance.CreateProvider<IPersistenceContext>())
+            {
+                context.OpenDBConnection();
+                var host = ProviderFactory.Instance.CreateProvider<IConfigurationPersistence>().GetPackageDestinationByName(context, "MelbeviaHost");
+                Assert.Contains(ProviderFactory.Instance.CreateProvider<IPackagePersistence>().GetOutboundPackages(context, PackageStatusType.Pending, host.DestinationId),
+                    o => o.PackageTypeName == "SampleOrder" && o.Payload.Contains(orderId.ToString()));
+            }
         }
     }
 }

@@ -95,7 +95,7 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
                     }
 
                     // store in _filesToCopy
-                    AddFileToCopyInfo(entry.Name.Replace("/", "\\"), entry.DateTime);
+                    AddFileToCopyInfo(entry.Name.Replace('/', Path.DirectorySeparatorChar), entry.DateTime);
                 }
             }
             catch (Exception)

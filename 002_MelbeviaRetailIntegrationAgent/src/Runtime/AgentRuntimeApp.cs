@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.ServiceModel;
+using System.Xml.Linq;
 using Melbevia.Connect.Service;
 using Melbevia.Retail.IntegrationAgent.Contracts;
 using Melbevia.Retail.IntegrationAgent.Management;
@@ -105,6 +106,7 @@ namespace Melbevia.Retail.IntegrationAgent.Runtime
             {
                 Log.Info("=====> Integration Agent - STARTING <=====");
                 _melbeviaConnect.Start();
+                AcknowledgeUpdateResult();
                 ServiceAppSystemManager.Start();
             }
             catch (Exception ex)
@@ -125,6 +127,28 @@ namespace Melbevia.Retail.IntegrationAgent.Runtime
             catch (Exception ex)
             {
                 Log.LogException("Stop", ex);
+            }
+        }
+
+        /// <summary>
+        /// Acknowledges the agent's own update package with the result that UpdateController wrote to Bin.
+        /// </summary>
+        private void AcknowledgeUpdateResult()
+        {
+            string resultFile = Path.Combine(GlobalContext.DirectoryConfig.BinDirectory, "IntegrationAgentUpdateResult.xml");
+            if (!_fileHelper.Exists(resultFile))
+                return;
+
+            try
+            {
+                XElement result = XElement.Load(resultFile);
+                Log.Info("Update result of package [{0}]: success [{1}] {2}", (string)result.Attribute("PackageId"), (string)result.Attribute("IsUpdateSuccess"), (string)result.Attribute("Message"));
+                GlobalContext.AgentServices.SetPackageProcessingStatus(new Guid((string)result.Attribute("PackageId")), (bool)result.Attribute("IsUpdateSuccess"), (string)result.Attribute("Message"));
+                _fileHelper.Delete(resultFile);
+            }
+            catch (Exception ex)
+            {
+                Log.LogException("AcknowledgeUpdateResult", ex);
             }
         }
 

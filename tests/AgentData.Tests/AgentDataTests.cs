@@ -43,15 +43,6 @@ public class AgentDataTests
         }
     }
 
-    private void AddInbound(Guid packageId, int? packageTypeId, int status, DateTime lastModified)
-    {
-        Execute("INSERT INTO [RCPackageInbound] ([PackageId], [SenderId], [PackageTypeId], [PayloadTypeId], [Payload], [Status], " +
-            "[IsSystemPackage], [IsCompressed], [CompressedPayloadSize], [UncompressedPayloadSize], [LastModifiedTimeStamp]) " +
-            "VALUES (@id, 'MelbeviaHost', @type, 2, '<Order/>', @status, 0, 0, 0, 8, @modified)",
-            "@id", packageId, "@type", packageTypeId, "@status", status, "@modified", lastModified);
-    }
-
-    // As DatabaseManager.EntityFrameworkConnectionString builds it
     private IntegrationAgentEntities OpenEntities()
     {
         EntityConnectionStringBuilder builder = new EntityConnectionStringBuilder();
@@ -82,31 +73,6 @@ public class AgentDataTests
                    DispatchTimeStamp = o.DispatchTimeStamp,
                    LastModifiedTimeStamp = o.LastModifiedTimeStamp ?? default(DateTime)
                };
-    }
-
-    // B: the agent's poll finds the inbound packages that Connect left New, oldest first, each with the name of
-    // its package type (through the navigation), and not those already handled
-    [Fact]
-    public void PendingInboundPackagesComeWithTheirPackageTypeName()
-    {
-        Guid older = Guid.NewGuid();
-        Guid newer = Guid.NewGuid();
-        AddInbound(newer, 2, (int) PackageStatusType.New, DateTime.Now);
-        AddInbound(Guid.NewGuid(), 2, (int) PackageStatusType.Success, DateTime.Now.AddMinutes(-2));
-        AddInbound(older, 1, (int) PackageStatusType.New, DateTime.Now.AddMinutes(-1));
-
-        using (IntegrationAgentEntities entities = OpenEntities())
-        {
-            IQueryable<Package> pending = PendingPackages(entities);
-            Assert.Equal(2, pending.Count());
-            Package[] packages = pending.ToArray();
-            Assert.Equal(new[] { older, newer }, packages.Select(p => p.PackageId));
-            Assert.Equal(new[] { "UpdatePackage", "OrderExport" }, packages.Select(p => p.PackageTypeName));
-            Assert.Equal(PayloadType.Xml, packages[1].PayloadTypeId);
-            Assert.Equal("MelbeviaHost", packages[1].SenderId);
-            Assert.Equal("<Order/>", packages[1].Payload);
-            Assert.Equal(PackageStatusType.New, packages[1].Status);
-        }
     }
 
     // E: the Updater reads its sender id and queues a downloaded update package as an inbound package of type

@@ -108,6 +108,7 @@ namespace Melbevia.Connect.Services.Local
                     {
                         foreach (PackageType pkgType in listPackageTypes)
                         {
+                            if (string.IsNullOrEmpty(pkgType.FileNameFilter)) continue;
                             string[] sFiles = Directory.GetFiles(sFolderToWatch, pkgType.FileNameFilter);
                             if (sFiles != null)
                             {

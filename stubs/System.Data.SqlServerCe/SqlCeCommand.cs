@@ -23,7 +23,7 @@ namespace System.Data.SqlServerCe
 		private static readonly Regex s_Now = new Regex(@"(?:\bGETDATE\s*\(\s*\)|\bCURRENT_TIMESTAMP\b)(?:\s*-\s*(\d+(?:\.\d+)?)\b)?", RegexOptions.IgnoreCase);
 		private static readonly Regex s_Identity = new Regex(@"@@IDENTITY\b", RegexOptions.IgnoreCase);
 		private static readonly Regex s_IdentityColumn = new Regex(@"\b(?:int|integer)\s+IDENTITY\s*(?:\(\s*\d+\s*,\s*\d+\s*\))?(?:\s+NOT\s+NULL)?(?:\s+PRIMARY\s+KEY)?", RegexOptions.IgnoreCase);
-		private static readonly Regex s_DeleteWithoutFrom = new Regex(@"(^|;)(\s*)DELETE\s+(?!FROM\b)", RegexOptions.IgnoreCase);
+		private static readonly Regex s_DeleteWithoutFrom = new Regex(@"(^|;)(\s*)DELETE(?!\s+FROM\b)\s+", RegexOptions.IgnoreCase);
 		private static readonly Regex s_SelectTop = new Regex(@"^\s*SELECT\s+TOP\s*(?:\(\s*(\d+)\s*\)|(\d+))", RegexOptions.IgnoreCase);
 
 		private SqlCeConnection m_Connection;

@@ -178,6 +178,54 @@ public class ConnectPersistenceTests
         }
     }
 
+    // M6: the purge as the service registers it (PurgeManager over the SQL CE persistence), with purge days 0: a
+    // delivered file package goes with its outbound file, a pending one and its file stay.
+    [Fact]
+    public void PurgeRemovesDeliveredPackagesAndTheirFilesAndKeepsPendingOnes()
+    {
+        NewDatabase();
+        int destinationId = AddDestinationAndType("MelbeviaHost", "Order");
+        string outbound = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(outbound);
+        using (IPersistenceContext context = Context())
+        {
+            Config.PopulateDefaultConfigurationData(context);
+            LocalConfigurationOptions options = Config.GetLocalOptions(context);
+            options.InboundPurgeDays = 0;
+            options.OutboundPurgeDays = 0;
+            options.OutboundPackagePath = outbound;
+            Config.UpdateLocalOptions(context, options);
+        }
+        Package[] packages = new Package[2];
+        for (int i = 0; i < 2; i++)
+        {
+            packages[i] = new Package();
+            packages[i].PackageId = Guid.NewGuid();
+            packages[i].PackageTypeName = "Order";
+            packages[i].PayloadTypeId = PayloadType.File;
+            packages[i].PayloadPath = Path.Combine(outbound, i + ".csv");
+            File.WriteAllText(packages[i].PayloadPath, "sku,qty");
+            Assert.True(new PackageServices().DispatchPackage(packages[i]));
+        }
+        IPackagePersistence persistence = ProviderFactory.Instance.CreateProvider<IPackagePersistence>();
+        using (IPersistenceContext context = Context())
+        {
+            persistence.UpdatePackageOutboundStatus(context, packages[0].PackageId, destinationId, PackageStatusType.Delivered, "delivered");
+        }
+        System.Threading.Thread.Sleep(100);
+
+        ProviderFactory.Instance.RegisterProvider(typeof(IPurgeProcessor), "Melbevia.Connect.Persistence.PurgeManager,Melbevia.Connect.Persistence");
+        Assert.True(ProviderFactory.Instance.CreateProvider<IPurgeProcessor>().PurgeProcessing());
+
+        using (IPersistenceContext context = Context())
+        {
+            Assert.Null(persistence.GetPackageOutboundStatus(context, packages[0].PackageId, destinationId));
+            Assert.Equal(PackageStatusType.Pending, persistence.GetPackageOutboundStatus(context, packages[1].PackageId, destinationId).Status);
+        }
+        Assert.False(File.Exists(packages[0].PayloadPath));
+        Assert.True(File.Exists(packages[1].PayloadPath));
+    }
+
     // M4: a destination's contact schedule ("min hour dom month dow", entries split by '/') says when a contact is due.
     [Fact]
     public void ContactScheduleSaysWhenAContactIsDue()

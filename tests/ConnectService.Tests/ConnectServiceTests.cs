@@ -178,6 +178,10 @@ public class ConnectServiceTests : IClassFixture<ConnectServiceFixture>
     public void FileDroppedInTheWatchedFolderIsDispatched()
     {
         Configure();
+        PackageType noFilter = new PackageType();
+        noFilter.Name = "Notes";
+        noFilter.Description = "A type without a file filter";
+        _service.Configuration.UpdatePackageType(noFilter);
         File.WriteAllText(Path.Combine(_service.Folder, "Watch", "week.ord"), "order of the week");
 
         ConnectServiceFixture.Wait(() => File.Exists(Path.Combine(_service.Folder, "Outbound", "week.ord")));

@@ -2,7 +2,9 @@
  * Starts the company editor. The installer's custom action runs "CompanyEditor.exe /install" on an
  * attended install and waits for it: the editor then logs to CompanyEditor.log beside the exe, finds
  * the top level directories and the default company (SingleCompanyModel.Initialize) and shows the
- * single company window, whose Save and Close writes Companies.xml beside the exe.
+ * single company window, whose Save and Close writes Companies.xml beside the exe. Started without
+ * /install, it logs the same way, loads Companies.xml (MultiCompanyModel.Initialize) and shows the
+ * multi company window.
  */
 using System;
 using System.IO;
@@ -20,15 +22,22 @@ namespace CompanyEditor
         [STAThread]
         public static void Main(string[] args)
         {
-            if (args.Any(x => x.Equals(INSTALL_SWITCH, StringComparison.OrdinalIgnoreCase)))
+            string logFileName = Path.ChangeExtension(Assembly.GetExecutingAssembly().Location, ".log");
+            using (StreamWriter logger = new StreamWriter(logFileName, true))
             {
-                string logFileName = Path.ChangeExtension(Assembly.GetExecutingAssembly().Location, ".log");
-                using (StreamWriter logger = new StreamWriter(logFileName, true))
+                if (args.Any(x => x.Equals(INSTALL_SWITCH, StringComparison.OrdinalIgnoreCase)))
                 {
                     SingleCompanyModel model = new SingleCompanyModel(logger);
                     model.Initialize();
 
                     new App().Run(new SingleCompanyWindow(model));
+                }
+                else
+                {
+                    MultiCompanyModel model = new MultiCompanyModel(logger);
+                    model.Initialize();
+
+                    new App().Run(new MultiCompanyWindow(model));
                 }
             }
         }

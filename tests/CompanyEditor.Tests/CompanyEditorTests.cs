@@ -53,7 +53,7 @@ public class CompanyEditorTests
         string instance = Path.Combine(programFiles, "SytaFen", "CounterPoint", "Instance1");
         string tld = TopLevelDir(instance, "TopLevel");
         TopLevelDir(instance, "NoRegistration", false);
-        string hostedApps = Path.Combine(programFiles, "SytaFen", "CounterPoint", "HostedApps");
+        string hostedApps = Path.Combine(programFiles, "Melbevia Systems", "CounterPoint", "HostedApps");
         Directory.CreateDirectory(hostedApps);
         File.WriteAllText(Path.Combine(hostedApps, "HostedServiceAppSettings.config"),
             "<appSettings><add key='topLevelDir' value='" + tld + "'/><add key='companyAlias' value='MAIN'/></appSettings>");

@@ -152,7 +152,7 @@ namespace CompanyEditor.Model
             try
             {
                 var appSettingsFileName = "HostedServiceAppSettings.config";
-                var appSettingsFileNameAndPath = Path.Combine(ProgramFilesDir, @"SytaFen\CounterPoint\HostedApps", appSettingsFileName);
+                var appSettingsFileNameAndPath = Path.Combine(ProgramFilesDir, @"Melbevia Systems\CounterPoint\HostedApps", appSettingsFileName);
                 // The hosted-apps settings file wins whenever it exists, even if it yields no
                 // values; the 8.4 registry route is tried only when the file is absent.
                 if (File.Exists(appSettingsFileNameAndPath))

@@ -10,12 +10,14 @@ namespace Melbevia.Retail.IntegrationAgent.Platform
     /// <summary>
     /// A ServiceController behind IServiceControllerHelper. Where there is no service control manager (Mono on Linux:
     /// ServiceController throws NotImplementedException), the app settings MonoServiceLockFile and MonoServiceArguments
-    /// name a service run by mono-service: its lock file holds the pid (running while it exists), stop = kill -TERM,
-    /// start = mono-service with the arguments.
+    /// name a service run by mono-service: its lock file holds the pid (running while it exists), stop = kill -TERM
+    /// (stopped once that process has exited: mono-service deletes the lock file before), start = mono-service with the
+    /// arguments.
     /// </summary>
     public class ServiceControllerHelper : ServiceController, IServiceControllerHelper
     {
         private readonly string _monoServiceLockFile = ConfigurationManager.AppSettings["MonoServiceLockFile"];
+        private int _stoppingPid;
 
         public ServiceControllerHelper(string name)
             : base(name)
@@ -24,7 +26,7 @@ namespace Melbevia.Retail.IntegrationAgent.Platform
 
         ServiceControllerStatus IServiceControllerHelper.Status
         {
-            get { return _monoServiceLockFile == null ? Status : File.Exists(_monoServiceLockFile) ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped; }
+            get { return _monoServiceLockFile == null ? Status : File.Exists(_monoServiceLockFile) ? ServiceControllerStatus.Running : IsRunning(_stoppingPid) ? ServiceControllerStatus.StopPending : ServiceControllerStatus.Stopped; }
         }
 
         bool IServiceControllerHelper.CanStop
@@ -37,7 +39,22 @@ namespace Melbevia.Retail.IntegrationAgent.Platform
             if (_monoServiceLockFile == null)
                 Stop();
             else
-                Process.Start("kill", "-TERM " + File.ReadAllText(_monoServiceLockFile).Trim()).WaitForExit();
+            {
+                _stoppingPid = int.Parse(File.ReadAllText(_monoServiceLockFile).Trim());
+                Process.Start("kill", "-TERM " + _stoppingPid).WaitForExit();
+            }
+        }
+
+        private static bool IsRunning(int pid)
+        {
+            try
+            {
+                return pid != 0 && !Process.GetProcessById(pid).HasExited;
+            }
+            catch (ArgumentException)
+            {
+                return false;
+            }
         }
 
         void IServiceControllerHelper.Start()

@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Diagnostics;
 using System.IO;
 using System.ServiceModel;
 using System.Xml.Linq;
@@ -87,6 +88,10 @@ namespace Melbevia.Retail.IntegrationAgent.Runtime
                 // database connections opened later on this thread would join it and hold their locks for good
                 System.Transactions.Transaction.Current = null;
                 Log.Info("Service application manager listening on [{0}]", GlobalContext.HostBaseAddressString);
+
+                // the event source each app's AppDomainBootstrapper checks for: made once, before the apps start in parallel
+                if (!EventLog.SourceExists(AppDomainBootstrapper.EventLogSourceName))
+                    EventLog.CreateEventSource(AppDomainBootstrapper.EventLogSourceName, "Application");
 
                 ServiceAppSystemManager = new ServiceAppSystemManager(GlobalContext, _fileHelper);
                 ServiceAppSystemManager.Initialize();

@@ -36,6 +36,11 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
                 else
                     UpdateIntegrationAgent(package);
             }
+            catch (ThreadAbortException)
+            {
+                // the agent is stopping (for its own update UpdateController acknowledges the package): no acknowledgement here
+                throw;
+            }
             catch (Exception e)
             {
                 try

@@ -139,6 +139,8 @@ namespace Melbevia.Retail.IntegrationAgent.Management
                     {
                         if (element.Attribute("Name") != null)
                             instanceName = element.Attribute("Name").Value;
+                        else
+                            instanceName = "default";
 
                         if (Instances.Any(o => o.InstanceName.Equals(instanceName, StringComparison.OrdinalIgnoreCase)))
                         {

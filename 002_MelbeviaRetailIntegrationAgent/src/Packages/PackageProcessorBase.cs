@@ -33,7 +33,7 @@ namespace Melbevia.Retail.IntegrationAgent.Packages
         /// </summary>
         public void Dispose()
         {
-            // Do Nothing
+            _waitHandle.Close();
         }
 
         protected Queue<Package> Queue

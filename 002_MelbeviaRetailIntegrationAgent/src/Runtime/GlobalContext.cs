@@ -19,7 +19,7 @@ namespace Melbevia.Retail.IntegrationAgent.Runtime
         {
             _fileHelper = fileHelper;
             DirectoryConfig = new DirectoryConfig();
-            DatabaseManager = new DatabaseManager(this, new FileHelper());
+            DatabaseManager = new DatabaseManager(this, _fileHelper);
             _mainApp = mainApp;
             AgentServices = new AgentServices(mainApp);
         }

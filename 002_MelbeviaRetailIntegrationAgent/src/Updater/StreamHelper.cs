@@ -24,10 +24,15 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
         {
             Stream sourceStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
 
-            Copy(destinationStream, sourceStream);
-
-            sourceStream.Close();
-            sourceStream.Dispose();
+            try
+            {
+                Copy(destinationStream, sourceStream);
+            }
+            finally
+            {
+                sourceStream.Close();
+                sourceStream.Dispose();
+            }
         }
 
         private static void Copy(Stream destinationStream, Stream sourceStream, byte[] buffer)

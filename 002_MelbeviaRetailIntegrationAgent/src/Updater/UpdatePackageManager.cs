@@ -98,8 +98,10 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
                     AddFileToCopyInfo(entry.Name.Replace('/', Path.DirectorySeparatorChar), entry.DateTime);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Error("Error extracting update package entry {0}: {1}", entry.Name, ex.Message);
+                throw;
             }
         }
 
@@ -170,6 +172,10 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
                 Thread.Sleep(backOfTime);
                 backOfTime *= 2;
             }
+
+            // try once more after the last wait
+            if (fileAccessErr)
+                fileAccessErr = !GetDestinationFileAccess();
 
             return !fileAccessErr;
         }

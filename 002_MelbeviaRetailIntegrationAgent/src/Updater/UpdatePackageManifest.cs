@@ -49,7 +49,8 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
         {
 
             ManifestDocument = XDocument.Load(Path.Combine(directoryName, ManifestFileName));
-            ServiceAppName = ManifestDocument.Root.Attribute(ManifestIdAttr).Value;
+            ServiceAppName = ManifestDocument.Root.Attribute(ServiceApplicationNameAttr).Value;
+            InstallDir = ManifestDocument.Root.Attribute(InstallDirAttr) != null ? (string)ManifestDocument.Root.Attribute(InstallDirAttr) : string.Empty;
             
         }
 

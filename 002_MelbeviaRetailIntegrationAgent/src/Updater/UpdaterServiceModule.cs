@@ -27,7 +27,7 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
         #region Constants
 
         private const string SITE_KEY_LIST_APPLICATION_VAR = "SiteKeyList";
-        private const string DEFAULT_INTEGRATION_AGENT_WEB_SERVICE_URI = "http://www.agentupdates.example/IntegrationAgent/Services/IntegrationAgent.asmx";
+        private const string DEFAULT_INTEGRATION_AGENT_WEB_SERVICE_URI = "https://www.agentupdates.example/IntegrationAgent/Services/IntegrationAgent.asmx";
         private const string INTEGRATION_AGENT_WEB_SERVICE_URI_ELEM = "IntegrationAgentWebServiceUri";
         private const string DEFAULT_DOWNLOAD_URI = "http://www.agentupdates.example/IntegrationAgent/Updates/";
         private const string DOWNLOAD_URI_ELEM = "DownloadUri";
@@ -179,6 +179,7 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
                 BasicHttpBinding binding = new BasicHttpBinding();
                 binding.Security.Mode = BasicHttpSecurityMode.Transport;
 
+                ServicePointManager.ServerCertificateValidationCallback -= ValidateRemoteCertificate;
                 ServicePointManager.ServerCertificateValidationCallback += ValidateRemoteCertificate;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 EndpointAddress endPoint = new EndpointAddress(_integrationAgentWebServiceUri);

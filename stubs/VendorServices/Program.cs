@@ -126,7 +126,7 @@ namespace VendorServices
                 }
                 else if (service == "RegisterMerchant.asmx" && operation == "RegisterCompanies")
                 {
-                    result = new XElement(resultNamespace + "RegisterCompaniesResponse", RegisterCompanies(parameter("CompaniesConfig")));
+                    result = new XElement(resultNamespace + "RegisterCompaniesResult", RegisterCompanies(parameter("CompaniesConfig")));
                 }
                 else
                 {

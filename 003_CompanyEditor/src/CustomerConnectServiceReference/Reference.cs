@@ -6,7 +6,7 @@ namespace CompanyEditor.CustomerConnectServiceReference {
         
         [System.ServiceModel.OperationContractAttribute(Action="http://membership.sytafen.com/IsRegistered", ReplyAction="*")]
         [System.ServiceModel.XmlSerializerFormatAttribute()]
-        [return: System.ServiceModel.MessageParameterAttribute(Name="IsRegistered")]
+        [return: System.ServiceModel.MessageParameterAttribute(Name="IsRegisteredResult")]
         int IsRegistered(string AccountId);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://membership.sytafen.com/IsProductRegistered", ReplyAction="*")]
@@ -16,7 +16,7 @@ namespace CompanyEditor.CustomerConnectServiceReference {
         
         [System.ServiceModel.OperationContractAttribute(Action="http://membership.sytafen.com/RegisterMerchant", ReplyAction="*")]
         [System.ServiceModel.XmlSerializerFormatAttribute()]
-        [return: System.ServiceModel.MessageParameterAttribute(Name="RegisterMerchant")]
+        [return: System.ServiceModel.MessageParameterAttribute(Name="RegisterMerchantResult")]
         int RegisterMerchant(string MerchantName, string AccountId, string EmailAddress, string Password, string SerialNumbers);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://membership.sytafen.com/UpdateMerchantRegistration", ReplyAction="*")]
@@ -27,7 +27,7 @@ namespace CompanyEditor.CustomerConnectServiceReference {
         
         [System.ServiceModel.OperationContractAttribute(Action="http://membership.sytafen.com/RegisterCompanies", ReplyAction="*")]
         [System.ServiceModel.XmlSerializerFormatAttribute()]
-        [return: System.ServiceModel.MessageParameterAttribute(Name="RegisterCompaniesResponse")]
+        [return: System.ServiceModel.MessageParameterAttribute(Name="RegisterCompaniesResult")]
         int RegisterCompanies(string CompaniesConfig);
     }
     

@@ -17,6 +17,8 @@ namespace Melbevia.Retail.CounterPointCore
         // This list stores the top level file names mapped to the file monitor
         public List<TopLevelDirectoryManager> TopLevelManagers;
 
+        private static readonly object writeLocker = new object();
+
         /// <summary>
         /// Initializes a new instance of the CompaniesXmlFileMgr class.
         /// </summary>
@@ -73,6 +75,7 @@ namespace Melbevia.Retail.CounterPointCore
             else {
                 Log.Warn("<{0}> tag specified, but does not contain any <{1}> elements!", "TopLevelDirectories",
                     "TopLevelDir");
+                TopLevelManagers.Select(x => x.Path).ToList().ForEach(x => RemoveTopLevelDir(x));
             }
 
             Log.Info("Currently monitoring {0} top level directories", TopLevelManagers.Count);
@@ -107,6 +110,7 @@ namespace Melbevia.Retail.CounterPointCore
         private void RemoveTopLevelDir(string topLevelDir) {
             // Use RemoveAll(), as this method doesn't throw an exception if the
             // item being removed doesn't exist.
+            this.TopLevelManagers.Where(x => x.Path == topLevelDir).ToList().ForEach(x => x.Stop());
             int count = this.TopLevelManagers.RemoveAll(x => x.Path == topLevelDir);
             if(count > 0) {
                 Log.Debug("Removed [{0}] top level directory from list", topLevelDir);
@@ -133,7 +137,7 @@ namespace Melbevia.Retail.CounterPointCore
                 NamespaceHandling = System.Xml.NamespaceHandling.OmitDuplicates
             };
 
-            Object locker = new object();
+            Object locker = writeLocker;
 
             lock(locker) {
                 using(System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(fullPath, settings)) {

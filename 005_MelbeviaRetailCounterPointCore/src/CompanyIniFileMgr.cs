@@ -80,7 +80,7 @@ namespace Melbevia.Retail.CounterPointCore
             List<string> existingAliases = _companyDict.Select(x => x.Key).ToList();
             // Now, remove company aliases from each list and you will be left with the
             // aliases that have been removed...
-            existingAliases.Except(keyValues).ToList().ForEach(x => RemoveCompanyAlias(x));
+            existingAliases.Except(keyValues, StringComparer.CurrentCultureIgnoreCase).ToList().ForEach(x => RemoveCompanyAlias(x));
 
             Log.Info("The [{0}] file contains {1} companies", fullPath, _companyDict.Count);
         }

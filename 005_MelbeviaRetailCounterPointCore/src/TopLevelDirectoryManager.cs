@@ -253,7 +253,7 @@ namespace Melbevia.Retail.CounterPointCore
                         }
                     }
 
-                    companyAliasesToAdd = (from x in companyElems
+                    companyAliasesToAdd = (from x in (SiteType > (int)CounterPointSiteType.Single ? companyElems : companyElems.Take(1))
                                            select (x.Attribute(CompaniesXml.AliasAttr) != null) ? x.Attribute(CompaniesXml.AliasAttr).Value : string.Empty).ToList();
 
                     companyAliasesInStore = (from x in Companies

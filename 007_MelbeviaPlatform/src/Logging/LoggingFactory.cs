@@ -49,6 +49,7 @@ namespace Melbevia.Platform.Logging
         /// <param name="assemblyName">Name of the assembly.</param>
         /// <param name="typeName">Name of the type.</param>
         /// <returns></returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static ILoggingProvider GetLoggingProvider(string assemblyName,
                                                         string typeName)
         {
@@ -398,7 +399,7 @@ namespace Melbevia.Platform.Logging
             }
             catch (SecurityException e)
             {
-                Debug.WriteLine("Error getting logger for class name {0}.", e.ToString());
+                Debug.WriteLine(String.Format("Error getting logger for class name {0}.", e.ToString()));
             }
 
             return GetLogger(moduleName);
@@ -433,7 +434,7 @@ namespace Melbevia.Platform.Logging
                 }
                 catch (FormatException)
                 {
-                    message = messageText + " [FORMATTING ERROR]";
+                    message += messageText + " [FORMATTING ERROR]";
                 }
             }
             else

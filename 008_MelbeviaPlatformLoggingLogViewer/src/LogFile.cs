@@ -34,6 +34,14 @@ namespace Melbevia.Platform.Logging.LogViewer
 		{
 			if ( !m_Running )
 			{
+				if ( m_ProcessingThread.ThreadState != ThreadState.Unstarted )
+				{
+					m_ProcessingThread.Join();
+					m_ProcessingThread = new Thread(new ThreadStart(ProcessLogFile));
+					m_ProcessingThread.Priority = ThreadPriority.BelowNormal;
+					m_ProcessingThread.Name = m_FileInfo.Name + ".Thread";
+				}
+
 				if ( m_FileWatcher == null )
 				{
 					m_FileWatcher = new FileSystemWatcher(m_FileInfo.DirectoryName, m_FileInfo.Name);
@@ -48,7 +56,12 @@ namespace Melbevia.Platform.Logging.LogViewer
 		public void Stop()
 		{
 			m_Running = false;
+			FileSystemWatcher watcher = m_FileWatcher;
 			m_FileWatcher = null;
+			if ( watcher != null )
+			{
+				watcher.Dispose();
+			}
 		}
 
 		public bool	IsAlive
@@ -156,9 +169,17 @@ namespace Melbevia.Platform.Logging.LogViewer
 						CloseReader();
 					}
 
-					if ( m_FileWatcher != null )
+					FileSystemWatcher watcher = m_FileWatcher;
+					if ( watcher != null )
 					{
-						readFile = ( m_FileWatcher.WaitForChanged(WatcherChangeTypes.All, 5000).ChangeType == WatcherChangeTypes.Changed );
+						try
+						{
+							readFile = ( watcher.WaitForChanged(WatcherChangeTypes.All, 5000).ChangeType == WatcherChangeTypes.Changed );
+						}
+						catch ( ObjectDisposedException )
+						{
+							break;		// watcher was released by Stop
+						}
 
 						if ( !readFile )	// occasionally there are size changes w/o an event
 						{

@@ -145,9 +145,12 @@ namespace Melbevia.Platform.Logging.LogViewer
                 }
                 OnRefreshAllEvent();
                 FindLogFiles();
-                foreach (LogFile logFile in m_LogFiles.Values)
+                lock (m_LogFiles)
                 {
-                    logFile.Start();
+                    foreach (LogFile logFile in m_LogFiles.Values)
+                    {
+                        logFile.Start();
+                    }
                 }
             }
         }
@@ -160,11 +163,15 @@ namespace Melbevia.Platform.Logging.LogViewer
                 if (m_NewFileWatcher != null)
                 {
                     m_NewFileWatcher.EnableRaisingEvents = false;
+                    m_NewFileWatcher.Dispose();
                 }
                 m_NewFileWatcher = null;
-                foreach (LogFile logFile in m_LogFiles.Values)
+                lock (m_LogFiles)
                 {
-                    logFile.Stop();
+                    foreach (LogFile logFile in m_LogFiles.Values)
+                    {
+                        logFile.Stop();
+                    }
                 }
 
                 // Wait until all the log file readers have finished.
@@ -515,12 +522,15 @@ namespace Melbevia.Platform.Logging.LogViewer
 
         private void OnFileSystemWatcherCreateEvent(object sender, FileSystemEventArgs e)
         {
-            if (!m_LogFiles.ContainsKey(e.FullPath.ToLower(CultureInfo.InvariantCulture)))
+            lock (m_LogFiles)
             {
-                LogFile logFile = AddFileToProcess(new FileInfo(e.FullPath));
-                if (logFile != null)
+                if (m_Running && !m_LogFiles.ContainsKey(e.FullPath.ToLower(CultureInfo.InvariantCulture)))
                 {
-                    logFile.Start();
+                    LogFile logFile = AddFileToProcess(new FileInfo(e.FullPath));
+                    if (logFile != null)
+                    {
+                        logFile.Start();
+                    }
                 }
             }
         }
@@ -586,13 +596,16 @@ namespace Melbevia.Platform.Logging.LogViewer
         [MethodImpl(MethodImplOptions.Synchronized)]
         private void AddLogMessage(LogMsg msg)
         {
-            if (!m_LogMessages.ContainsKey(msg.Key))
+            lock (m_LogMessages)
             {
-                m_LogMessages.Add(msg.Key, msg);
-            }
-            if (m_MaximumMessages >= 0 && m_LogMessages.Count > m_MaximumMessages)
-            {
-                m_LogMessages.RemoveAt(0);
+                if (!m_LogMessages.ContainsKey(msg.Key))
+                {
+                    m_LogMessages.Add(msg.Key, msg);
+                }
+                if (m_MaximumMessages >= 0 && m_LogMessages.Count > m_MaximumMessages)
+                {
+                    m_LogMessages.RemoveAt(0);
+                }
             }
         }
 

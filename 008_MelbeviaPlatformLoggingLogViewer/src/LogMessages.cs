@@ -208,13 +208,8 @@ namespace Melbevia.Platform.Logging.LogViewer
         /// <returns>The new message number</returns>
         private static int GetNextMessageNumber()
         {
-            Interlocked.Increment(ref s_MessageNumber);
-            // To counter possibility of int16 exceeded, just reset it to 0
-            if (s_MessageNumber > UInt16.MaxValue)
-            {
-                Interlocked.Exchange(ref s_MessageNumber, 0);
-            }
-            return s_MessageNumber;
+            // To counter possibility of int16 exceeded, wrap to 0
+            return Interlocked.Increment(ref s_MessageNumber) & UInt16.MaxValue;
         }
     }
     #endregion Base Classes
@@ -709,7 +704,11 @@ namespace Melbevia.Platform.Logging.LogViewer
                             // Extract the (100) error number, if there is one, from the chunk
                             ct++;
                             string errorString1 = textparts[ct].Trim(new char[] { '(', ')' });
-                            m_ErrorNumber = Int32.Parse(errorString1);
+                            if (!Int32.TryParse(errorString1, out m_ErrorNumber))
+                            {
+                                m_ErrorNumber = 0;
+                                textparts = new string[] { "", chunks[rct + 1] };
+                            }
                             // Force TextMessage to exactly what it was in the chunk, no funny space business here!
                             ct++;
                             m_TextMessage = textparts[ct];

@@ -136,7 +136,7 @@ namespace Melbevia.Platform.Logging.LogViewer
                 indexOf = currNode.InnerXml.IndexOf("<");
                 if (indexOf > 0)
                 {
-                    strResults = currNode.InnerXml.Substring(0, indexOf).TrimEnd();
+                    strResults = currNode.FirstChild.Value.TrimEnd();
                 }
                 else
                 {

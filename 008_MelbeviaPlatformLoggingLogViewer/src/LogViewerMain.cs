@@ -1186,6 +1186,7 @@ namespace Melbevia.Platform.Logging.LogViewer
 
             if (BrowseLogPath.ShowDialog() == DialogResult.OK)
             {
+                m_LastAddLogPathFolder = BrowseLogPath.SelectedPath;
                 // Duplicates are detected by exact path text. The new folder is only listed, not
                 // selected, so LogFilePath changes only when the user picks it.
                 if (!cbxLogPath.Items.Contains(BrowseLogPath.SelectedPath))
@@ -1193,6 +1194,7 @@ namespace Melbevia.Platform.Logging.LogViewer
                    cbxLogPath.Items.Add(BrowseLogPath.SelectedPath);
                 }
             }
+            BrowseLogPath.Dispose();
             Application.DoEvents();
             ShowDefaultCursor();
         }

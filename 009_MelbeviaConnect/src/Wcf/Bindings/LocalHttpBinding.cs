@@ -37,10 +37,11 @@ namespace Melbevia.Connect.Wcf.Bindings
         /// <param name="configName">
         /// The config name.
         /// </param>
-        public LocalHttpBinding(string configName) : base(configName)
+        public LocalHttpBinding(string configName)
         {
-            // The base constructor loads the named basicHttpBinding entry first. Initialize then
+            // The named localHttpBinding entry is applied first. Initialize then
             // overwrites the timeouts, size limit, quotas and security mode taken from that entry.
+            this.ApplyConfiguration(configName);
             this.Initialize();
         }
 
@@ -105,7 +106,7 @@ namespace Melbevia.Connect.Wcf.Bindings
         {
             // Looks up the named entry under the localHttpBinding key of the bindings section.
             // Both casts throw InvalidCastException if that key holds a different type.
-            BindingsSection bindingsSection = (BindingsSection)ConfigurationManager.GetSection("system.serviceModel/bindings/");
+            BindingsSection bindingsSection = (BindingsSection)ConfigurationManager.GetSection("system.serviceModel/bindings");
             LocalHttpBindingCollectionElement bindingCollectionElement = (LocalHttpBindingCollectionElement)bindingsSection["localHttpBinding"];
             LocalHttpBindingElement element = bindingCollectionElement.Bindings[configurationName];
             // A missing name raises a ConfigurationErrorsException that names both the requested

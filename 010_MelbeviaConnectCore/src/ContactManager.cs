@@ -242,6 +242,18 @@ namespace Melbevia.Connect.Core
                 _initialDataLoaded = true;
             }
 
+            if (_notificationProvider == null)
+            {
+                _notificationProvider = ProviderFactory.Instance.CreateProvider<INotificationProvider>();
+            }
+
+            if (_processingThread != null && _timeToStopProcessingThread)
+            {
+                _processingThread.Join();
+
+                _processingThread = null;
+            }
+
             if (_processingThread == null)
             {
                 _processingThread = new Thread(new ThreadStart(ProcessingThreadProc));
@@ -285,9 +297,10 @@ namespace Melbevia.Connect.Core
 
                 _timeToStopProcessingThread = true;
 
-                _processingThread.Join(10000);
-
-                _processingThread = null;
+                if (_processingThread.Join(10000))
+                {
+                    _processingThread = null;
+                }
             }
 
             if (_isPrimaryContactMgr)
@@ -1483,9 +1496,9 @@ namespace Melbevia.Connect.Core
         /// </summary>
         private DestinationRequests GetDestinationRequest(string destinationName)
         {
-            if (!_destinationRequests.ContainsKey(destinationName))
+            lock (_destinationRequests)
             {
-                lock (_destinationRequests)
+                if (!_destinationRequests.ContainsKey(destinationName))
                 {
                     _destinationRequests.Add(destinationName, new DestinationRequests(destinationName));
 
@@ -1494,9 +1507,9 @@ namespace Melbevia.Connect.Core
                         _destinationRequests[destinationName].IsGlobalOperation = true;
                     }
                 }
-            }
 
-            return _destinationRequests[destinationName];
+                return _destinationRequests[destinationName];
+            }
         }
 
         /// <summary>

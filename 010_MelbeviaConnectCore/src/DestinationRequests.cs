@@ -50,9 +50,12 @@ namespace Melbevia.Connect.Core
         {
             get
             {
-                OperationRequest[] requests = new OperationRequest[_requests.Count];
-                _requests.Values.CopyTo(requests, 0);
-                return new ReadOnlyCollection<OperationRequest>(requests);
+                lock (_requests)
+                {
+                    OperationRequest[] requests = new OperationRequest[_requests.Count];
+                    _requests.Values.CopyTo(requests, 0);
+                    return new ReadOnlyCollection<OperationRequest>(requests);
+                }
             }
         }
 

@@ -188,12 +188,14 @@ namespace Melbevia.Connect.Core
 				{
 					if (response.IsEncrypted)
 					{
-						var securityProvider = ProviderFactory.Instance.CreateProvider<ISecurityProvider>();
+						using (var securityProvider = ProviderFactory.Instance.CreateProvider<ISecurityProvider>())
+						{
 						if (securityProvider == null)
 						{
 							throw new NullReferenceException("Unable to get ISecurityProvider provider");
 						}
 						response.Package.Payload = securityProvider.Decrypt(_session.SessionInfo, response.Package.Payload);
+						}
 						response.IsEncrypted = false;
 					}
 					if (response.Package.IsCompressed && !String.IsNullOrEmpty(response.Package.Payload))
@@ -301,7 +303,7 @@ namespace Melbevia.Connect.Core
 						//if not success, force overwrite
 						fileStream.Close();
 						fileStream.Dispose();
-						fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
+						fileStream = new FileStream(request.IsCompressed ? compressedFilePath : filePath, FileMode.Open, FileAccess.Read);
 						fileStream.Position = 0;
 						request.IsForceReplace = true;
 						preparationRequest.IsForceReplace = request.IsForceReplace;
@@ -597,10 +599,11 @@ namespace Melbevia.Connect.Core
 		private bool GetFileChunks(GetFilePreparationResponse response, GenericActivator<IRemoteFileServices> fileActivator, string localFilePath, bool isResumeTransfer, int? fileReceiveChunkSleepMs)
 		{
 			FileStream fileStream = null;
+			ISecurityProvider securityProvider = null;
 			bool result = false;
 			try
 			{
-				var securityProvider = ProviderFactory.Instance.CreateProvider<ISecurityProvider>();
+				securityProvider = ProviderFactory.Instance.CreateProvider<ISecurityProvider>();
 				if (securityProvider == null)
 				{
 					throw new NullReferenceException("Unable to get ISecurityProvider provider");
@@ -679,6 +682,10 @@ namespace Melbevia.Connect.Core
 				catch (Exception ex)
 				{
 					LogException("GetFileChunks Close local stream", ex);
+				}
+				if (securityProvider != null)
+				{
+					securityProvider.Dispose();
 				}
             }
 			return result;

@@ -288,6 +288,7 @@ namespace Melbevia.Connect.Core.Processors
 			catch (Exception e)
 			{
 				LogException("UpdatePackageInboundStatus", e);
+				throw;
 			}
 		}
 		

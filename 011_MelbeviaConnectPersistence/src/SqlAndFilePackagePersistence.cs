@@ -53,10 +53,10 @@ namespace Melbevia.Connect.Persistence{
             if (package.PayloadTypeId == PayloadType.Xml)
                 base.PopulatePackagePayload(package);
 
-            if (string.IsNullOrEmpty(package.PayloadPath)) // No payload file path exists
+            else if (string.IsNullOrEmpty(package.PayloadPath)) // No payload file path exists
                 base.PopulatePackagePayload(package);
 
-            if (File.Exists(package.PayloadPath)) // File Exists
+            else if (File.Exists(package.PayloadPath)) // File Exists
             {
                 using (var sr = new StreamReader(package.PayloadPath))
                     package.Payload = sr.ReadToEnd();

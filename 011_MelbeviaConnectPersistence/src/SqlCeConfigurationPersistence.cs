@@ -45,12 +45,14 @@ namespace Melbevia.Connect.Persistence
                             ,[IsCompressionEnabled]
                             ,[FileSendChunkSleepMs]
                             ,[FileReceiveChunkSleepMs]
+                            ,[Partition]
                             ,[LastModifiedTimeStamp])
                         VALUES
                             (@Name, @Description, @FileNameFilter, 
                             @InboundPurgableStatus, @OutboundPurgableStatus, 
                             @IsCompressionEnabled,
                             @FileSendChunkSleepMs, @FileReceiveChunkSleepMs,
+                            @Partition,
                             GETDATE())";
 
                     IDataParameterManager pm = GetParameterManager();
@@ -95,6 +97,7 @@ namespace Melbevia.Connect.Persistence
                           ,[IsCompressionEnabled] = @IsCompressionEnabled
                           ,[FileSendChunkSleepMs] = @FileSendChunkSleepMs
                           ,[FileReceiveChunkSleepMs] = @FileReceiveChunkSleepMs
+                          ,[Partition] = @Partition
                           ,[LastModifiedTimeStamp] = GETDATE()
                      WHERE [PackageTypeId] = @PackageTypeId 
                       AND  [LastModifiedTimeStamp] = @OrigLastModifiedTimeStamp ";
@@ -128,6 +131,7 @@ namespace Melbevia.Connect.Persistence
             }
             catch (Exception ex) {
                 LogException("UpdatePackageType", ex);
+                throw ex;
 
             }
             return success;
@@ -606,6 +610,7 @@ namespace Melbevia.Connect.Persistence
             }
             catch (Exception ex) {
                 Log.Error(ex.Message);
+                throw ex;
             }
             return success;
         }

@@ -281,8 +281,8 @@ namespace Melbevia.Connect.Persistence
                 {
                     pkgType = configPersist.GetPackageType(context, package.PackageTypeId.Value);
                     if (pkgType != null &&
-                        package.PackageTypeName != string.Empty &&
-                        (pkgType.Name.ToLower().Equals(package.PackageTypeName.ToLower())))
+                        (string.IsNullOrEmpty(package.PackageTypeName) ||
+                        (pkgType.Name.ToLower().Equals(package.PackageTypeName.ToLower()))))
                     {
                         package.PackageTypeId = pkgType.PackageTypeId;
                         package.PackageTypeName = pkgType.Name;
@@ -474,6 +474,10 @@ namespace Melbevia.Connect.Persistence
                     catch
                     {
                         retrys--;
+                        if (retrys == 0)
+                        {
+                            throw;
+                        }
                         Thread.Sleep(3);
                     }
                 }
@@ -642,6 +646,10 @@ namespace Melbevia.Connect.Persistence
                     catch
                     {
                         retrys--;
+                        if (retrys == 0)
+                        {
+                            throw;
+                        }
                         Thread.Sleep(3);
                     }
                 }
@@ -740,7 +748,10 @@ namespace Melbevia.Connect.Persistence
                     pkgStatusHistoryType.PackageId = (System.Guid)dr["PackageId"];
                     pkgStatusHistoryType.DestinationId = (int)dr["DestinationId"];
                     pkgStatusHistoryType.Status = (PackageStatusType)(int)dr["Status"];
-                    pkgStatusHistoryType.MessageText = (string)dr["MessageText"];
+                    if (!dr.IsNull("MessageText"))
+                    {
+                        pkgStatusHistoryType.MessageText = (string)dr["MessageText"];
+                    }
                     pkgStatusHistoryType.LastModifiedTimeStamp = (DateTime)dr["LastModifiedTimeStamp"];
                     pkgStatusHistoryTypeList.Add(pkgStatusHistoryType);
                 }

@@ -53,12 +53,14 @@ namespace Melbevia.Connect.Persistence {
                                ,[IsCompressionEnabled]
                                ,[FileSendChunkSleepMs]
                                ,[FileReceiveChunkSleepMs]
+                               ,[Partition]
                                ,[LastModifiedTimeStamp])
                          VALUES
                                (@Name, @Description, @FileNameFilter, 
                                 @InboundPurgableStatus, @OutboundPurgableStatus, 
                                 @IsCompressionEnabled,
                                 @FileSendChunkSleepMs, @FileReceiveChunkSleepMs,
+                                @Partition,
                                 CURRENT_TIMESTAMP)
                     SET @PackageTypeId = SCOPE_IDENTITY() ";
                 IDataParameterManager pm = base.GetParameterManager();
@@ -109,6 +111,7 @@ namespace Melbevia.Connect.Persistence {
                           ,[IsCompressionEnabled] = @IsCompressionEnabled
                           ,[FileSendChunkSleepMs] = @FileSendChunkSleepMs
                           ,[FileReceiveChunkSleepMs] = @FileReceiveChunkSleepMs
+                          ,[Partition] = @Partition
                           ,[LastModifiedTimeStamp] = CURRENT_TIMESTAMP
                      WHERE [PackageTypeId] = @PackageTypeId 
                       AND  [LastModifiedTimeStamp] = @OrigLastModifiedTimeStamp ";
@@ -140,6 +143,7 @@ namespace Melbevia.Connect.Persistence {
             }
             catch (Exception ex) {
                 LogException("UpdatePackageType", ex);
+                throw;
             }
             return success;
         }
@@ -515,6 +519,7 @@ namespace Melbevia.Connect.Persistence {
             catch (Exception ex) {
                 Log.Warn(ex.Message);
                 Console.WriteLine(ex.Message);
+                throw;
             }
             return packageDestId;
         }
@@ -1406,6 +1411,9 @@ namespace Melbevia.Connect.Persistence {
             pm.Add("@LastModifiedTimeStamp", DateTime.Now);
             if (protocolProvider.LastModifiedTimeStamp.HasValue) {
                 pm.Add("@OrigLastModifiedTimeStamp", protocolProvider.LastModifiedTimeStamp.Value);
+            }
+            else {
+                pm.Add("@OrigLastModifiedTimeStamp", DBNull.Value);
             }
             return paramProtocolTypeId;
         }

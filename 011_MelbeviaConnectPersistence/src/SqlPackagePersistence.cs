@@ -288,9 +288,9 @@ namespace Melbevia.Connect.Persistence
 	            if (package.PackageTypeId != null)
 	            {
 		            packageType = configurationProvider.GetPackageType(context, package.PackageTypeId.Value);
-		            if ((packageType != null) && (package.PackageTypeName != string.Empty))
+		            if (packageType != null)
 		            {
-			            if (packageType.Name.ToLower().Equals(package.PackageTypeName.ToLower()))
+			            if (string.IsNullOrEmpty(package.PackageTypeName) || packageType.Name.ToLower().Equals(package.PackageTypeName.ToLower()))
 			            {
 				            package.PackageTypeId = packageType.PackageTypeId;
 				            package.PackageTypeName = packageType.Name;
@@ -488,6 +488,10 @@ namespace Melbevia.Connect.Persistence
                     catch
                     {
                         count--;
+                        if (count == 0)
+                        {
+                            throw;
+                        }
                         System.Threading.Thread.Sleep(3);
                     }
                 }
@@ -666,6 +670,10 @@ namespace Melbevia.Connect.Persistence
                     catch
                     {
                         count--;
+                        if (count == 0)
+                        {
+                            throw;
+                        }
                         System.Threading.Thread.Sleep(3);
                     }
                }

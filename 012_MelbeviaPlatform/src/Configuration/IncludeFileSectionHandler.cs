@@ -34,7 +34,7 @@ namespace Melbevia.Platform.Configuration
                 XmlAttribute pathAttr = section.Attributes[PATH_ATTRIBUTE_NAME];
                 if (pathAttr != null)
                 {
-                    string path = pathAttr.InnerXml;
+                    string path = pathAttr.Value;
                     if (path != null)
                     {
                         if (String.IsNullOrEmpty(path) == false)
@@ -59,7 +59,12 @@ namespace Melbevia.Platform.Configuration
                                             : String.Empty;
                         }
 
-                        Environment.CurrentDirectory = Path.GetDirectoryName(commonDir);
+                        string baseDir = Path.GetDirectoryName(commonDir);
+                        if (String.IsNullOrEmpty(baseDir) == false && String.IsNullOrEmpty(path) == false)
+                        {
+                            // Resolve relative paths against the assembly directory
+                            path = Path.Combine(baseDir, path);
+                        }
 
                         String configSnippit = String.Empty;
 

@@ -479,11 +479,12 @@ namespace Melbevia.Platform.DataAccess.SqlCe
 				return rows;
 			}
 
+			int j = 0;
 			for (int i = 0; i < dt.Rows.Count; i++)
 			{
 				if (dt.Rows[i].RowState == DataRowState.Deleted)
 				{
-					rows[i] = dt.Rows[i];
+					rows[j++] = dt.Rows[i];
 				}
 			}
 

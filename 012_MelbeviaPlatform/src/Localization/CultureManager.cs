@@ -44,6 +44,7 @@ namespace Melbevia.Platform.Localization
             set
             {
                 CultureInfo priorCulture =  Thread.CurrentThread.CurrentCulture; // keep existing value before making change to it.
+                CultureInfo priorUICulture = Thread.CurrentThread.CurrentUICulture;
                 // CultureInfo has no equality operator, so this compares references: a new
                 // CultureInfo("fr-FR") counts as a change even when the thread is already on
                 // fr-FR.
@@ -63,10 +64,10 @@ namespace Melbevia.Platform.Localization
                         try
                         {
                             // try to reset culture with a guarenteed values reset for fall-back scenario.
-                            Thread.CurrentThread.CurrentUICulture = priorCulture;
-                            // Both properties are restored to the prior CurrentCulture, so a
-                            // thread that was on culture en-US with UI culture de-DE ends with UI
-                            // culture en-US.
+                            Thread.CurrentThread.CurrentUICulture = priorUICulture;
+                            // Each property is restored to its own prior value, so a thread that
+                            // was on culture en-US with UI culture de-DE ends with UI culture
+                            // de-DE.
                             Thread.CurrentThread.CurrentCulture = priorCulture;
                         }
                         catch 

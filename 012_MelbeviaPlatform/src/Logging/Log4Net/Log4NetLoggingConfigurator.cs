@@ -21,7 +21,7 @@ namespace Melbevia.Platform.Logging.Log4Net
         {
             try
             {
-                foreach (XmlNode node in Xml.SelectNodes("appender/param[@name='File']"))
+                foreach (XmlNode node in Xml.DocumentElement.SelectNodes("appender/param[@name='File']"))
                 {
                     FileInfo fileParamInfo = new FileInfo(node.Attributes["value"].Value);
                     if (!fileParamInfo.Directory.Exists)

@@ -157,6 +157,7 @@ namespace Melbevia.Platform.Logging
 		}
 
 		static private Hashtable s_SwitchTable;
+		static private readonly object s_SwitchLock = new object();
 		/// <summary>
 		/// Allow easy custom logging for a specified module.
 		/// </summary>
@@ -164,8 +165,11 @@ namespace Melbevia.Platform.Logging
 		/// <param name="detail">Message to log</param>
 		public static void LogCustomDetail(  string switchName, string detail  ) 
 		{
-			if (s_SwitchTable == null)  s_SwitchTable = new Hashtable();
-			if (!s_SwitchTable.Contains(switchName)) s_SwitchTable.Add(switchName, new TraceSwitch(switchName, switchName ));
+			lock (s_SwitchLock)
+			{
+				if (s_SwitchTable == null)  s_SwitchTable = new Hashtable();
+				if (!s_SwitchTable.Contains(switchName)) s_SwitchTable.Add(switchName, new TraceSwitch(switchName, switchName ));
+			}
 
 			if (((TraceSwitch)s_SwitchTable[switchName]).Level != TraceLevel.Off)
 				Trace.WriteLine(detail, switchName + " CUSTOM DETAIL");

@@ -23,7 +23,7 @@ namespace Melbevia.Connect.Logging
             {
                 //Make sure all directories exist for file appenders.
                 FileInfo fi;
-                XmlNodeList nl = Xml.SelectNodes("appender/param[@name='File']");
+                XmlNodeList nl = Xml.DocumentElement.SelectNodes("appender/param[@name='File']");
                 foreach (XmlNode node in nl)
                 {
                     fi = new FileInfo(node.Attributes["value"].Value);

@@ -20,7 +20,7 @@ namespace Melbevia.Platform.Security
                 _des.CreateEncryptor(_desKey, _desIV),
                 CryptoStreamMode.Write);
 
-            byte[] inputBuffer = Encoding.ASCII.GetBytes(clear);
+            byte[] inputBuffer = Encoding.UTF8.GetBytes(clear);
             stream.Write(inputBuffer, 0, inputBuffer.Length);
 
             stream.Flush();
@@ -44,7 +44,7 @@ namespace Melbevia.Platform.Security
             stream.Flush();
             stream.Close();
 
-            return (Encoding.ASCII.GetString(outputBuffer.ToArray()));
+            return (Encoding.UTF8.GetString(outputBuffer.ToArray()));
         }
 
         public static string BytesToHex(byte[] bytes)

@@ -34,6 +34,10 @@ namespace Melbevia.Platform.WcfTransport.Client
         /// returns at once.
         /// </summary>
         private bool _inReset;
+        /// <summary>
+        /// Serializes channel replacement between the Proxy getter and Reset.
+        /// </summary>
+        private readonly object _proxyLock = new object();
 
         protected ChannelFactory<TProxyInterface> _channelFactory;
 
@@ -81,19 +85,24 @@ namespace Melbevia.Platform.WcfTransport.Client
         {
             get
             {
-                if (_proxy == null)
-                    CreateChannel();
-                // A faulted proxy is replaced rather than handed out; the cast relies on
-                // factory-created proxies implementing IChannel.
-                if (((IChannel)_proxy).State == CommunicationState.Faulted)
-                    CreateChannel();
+                lock (_proxyLock)
+                {
+                    if (_proxy == null)
+                        CreateChannel();
+                    // A faulted proxy is replaced rather than handed out; the cast relies on
+                    // factory-created proxies implementing IChannel.
+                    if (((IChannel)_proxy).State == CommunicationState.Faulted)
+                        CreateChannel();
 
-                return _proxy;
+                    return _proxy;
+                }
             }
         }
 
         public override void Reset()
         {
+            lock (_proxyLock)
+            {
             if (!_inReset)
             {
                 try
@@ -113,6 +122,7 @@ namespace Melbevia.Platform.WcfTransport.Client
                 {
                     _inReset = false;
                 }
+            }
             }
         }
 

@@ -127,18 +127,21 @@ namespace Melbevia.Platform.WcfTransport.Client
 
         public void Invoke(ActivatorDelegate activatorDelegate)
         {
-            Thread thread = new Thread(ThreadProc);
+            lock (_waitHandle)
+            {
+                Thread thread = new Thread(ThreadProc);
 
-            // Clearing the field first stops an error left by an earlier call from being rethrown
-            // here.
-            _exception = null;
-            thread.Start(activatorDelegate);
-            // This blocks until ThreadProc signals in its finally block, so it returns even when
-            // the delegate throws, and the exception is then rethrown on the caller's thread.
-            _waitHandle.WaitOne();
+                // Clearing the field first stops an error left by an earlier call from being rethrown
+                // here.
+                _exception = null;
+                thread.Start(activatorDelegate);
+                // This blocks until ThreadProc signals in its finally block, so it returns even when
+                // the delegate throws, and the exception is then rethrown on the caller's thread.
+                _waitHandle.WaitOne();
 
-            if (_exception != null)
-                throw _exception;
+                if (_exception != null)
+                    throw _exception;
+            }
         }
 
         public virtual bool RebuildChannelFactory()

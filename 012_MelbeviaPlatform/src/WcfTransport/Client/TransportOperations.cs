@@ -15,6 +15,7 @@ namespace Melbevia.Platform.WcfTransport.Client
 		private string _clientTag;
 		#pragma warning disable
 		private static TransportOperations _instance;
+		private static readonly object _instanceLock = new object();
 		#pragma warning restore
 		#endregion
 
@@ -22,12 +23,15 @@ namespace Melbevia.Platform.WcfTransport.Client
 		{
 			get
 			{
-				// Setting ClientId to Guid.Empty makes the next read generate a new id.
-				if (_clientId == Guid.Empty)
+				lock (_instanceLock)
 				{
-					_clientId = Guid.NewGuid();
+					// Setting ClientId to Guid.Empty makes the next read generate a new id.
+					if (_clientId == Guid.Empty)
+					{
+						_clientId = Guid.NewGuid();
+					}
+					return _clientId;
 				}
-				return _clientId;
 			}
 
 			set { _clientId = value; }
@@ -51,11 +55,14 @@ namespace Melbevia.Platform.WcfTransport.Client
 		{
 			get
 			{
-				if(_instance == null)
+				lock (_instanceLock)
 				{
-					_instance = new TransportOperations();
+					if(_instance == null)
+					{
+						_instance = new TransportOperations();
+					}
+					return _instance;
 				}
-				return _instance;
 			}
 		}
         

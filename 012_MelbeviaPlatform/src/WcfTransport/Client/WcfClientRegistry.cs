@@ -59,11 +59,14 @@ namespace Melbevia.Platform.WcfTransport.Client
             {
                 // Created on first read and reused until ClearSingleton sets the field back to
                 // null.
-                if (_instance == null)
+                lock (_instanceLock)
                 {
-                    _instance = new WcfClientRegistry();
+                    if (_instance == null)
+                    {
+                        _instance = new WcfClientRegistry();
+                    }
+                    return _instance;
                 }
-                return _instance;
             }
         }
 
@@ -117,7 +120,10 @@ namespace Melbevia.Platform.WcfTransport.Client
 
             if (_contextName != null)
             {
-                _contextInstances.Remove(_contextName);
+                lock (_contextInstances)
+                {
+                    _contextInstances.Remove(_contextName);
+                }
             }
 
             // Fail-over objects are shared by type across this registry's activators, so each one
@@ -1241,7 +1247,7 @@ namespace Melbevia.Platform.WcfTransport.Client
                 if (_endpointBehaviors.ContainsKey(attribute.EndpointBehaviorConfigName))
                 {
                     behaviorFound = true; 
-                    _log.Info ("Adding Endpoint behavior {0} to {1}", attribute.ServiceBehaviorConfigName, activator.BaseChannelFactory.Endpoint.Name);
+                    _log.Info ("Adding Endpoint behavior {0} to {1}", attribute.EndpointBehaviorConfigName, activator.BaseChannelFactory.Endpoint.Name);
                     EndpointBehaviorList behaviorList = _endpointBehaviors[attribute.EndpointBehaviorConfigName];
                     foreach (IEndpointBehavior behavior in behaviorList)
                     {
@@ -1332,6 +1338,7 @@ namespace Melbevia.Platform.WcfTransport.Client
         private string _contextName;
 
         private static WcfClientRegistry _instance = null;
+        private static readonly object _instanceLock = new object();
         /// <summary>
         /// Holds only the named registries; the singleton in _instance is a separate object and is
         /// never stored here.

@@ -101,6 +101,8 @@ namespace Melbevia.Platform.WcfTransport
 					throw fe;
 				}
 			}
+
+			throw new FaultException(msg);
 		}
 
 		/// <summary>

@@ -173,7 +173,19 @@ namespace Melbevia.Platform.WcfTransport.Server
                     WaitHandle[] handleArray = new WaitHandle[waitHandles.Count];
                     waitHandles.CopyTo(handleArray);
 
-                    if (!WaitHandle.WaitAll(handleArray, timeoutMilliseconds, false))
+                    int start = Environment.TickCount;
+                    bool allSignalled = true;
+                    foreach (WaitHandle handle in handleArray)
+                    {
+                        int remaining = timeoutMilliseconds == Timeout.Infinite ? Timeout.Infinite : Math.Max(0, timeoutMilliseconds - (Environment.TickCount - start));
+                        if (!handle.WaitOne(remaining, false))
+                        {
+                            allSignalled = false;
+                            break;
+                        }
+                    }
+
+                    if (!allSignalled)
                         Log.Error("Timeout in WaitAll during callbacks. One or more handles did not signal completion");
                 }
             }

@@ -61,6 +61,7 @@ namespace Melbevia.Platform.WcfTransport.Server
         /// Created lazily by Instance and reset to null by ClearSingleton.
         /// </summary>
         private static SubscriptionManager _instance = null;
+        private static readonly object _instanceLock = new object();
 
         private ILogger _logger;
 
@@ -78,11 +79,14 @@ namespace Melbevia.Platform.WcfTransport.Server
             {
                 // The first read creates the instance; later reads return the same one until
                 // ClearSingleton runs.
-                if (_instance == null)
+                lock (_instanceLock)
                 {
-                    _instance = new SubscriptionManager();
+                    if (_instance == null)
+                    {
+                        _instance = new SubscriptionManager();
+                    }
+                    return _instance;
                 }
-                return _instance;
             }
         }
 
@@ -272,10 +276,13 @@ namespace Melbevia.Platform.WcfTransport.Server
                 // Returns null when the type or client id is not registered.
                 object result = null;
 
-                SubscriptionsByClient subscriptions = GetSubscriptionsByInterface(callbackType);
-                if (subscriptions != null && subscriptions.ContainsKey(clientId))
+                lock (_subscriptions)
                 {
-                    result = subscriptions[clientId].CallbackObject;
+                    SubscriptionsByClient subscriptions = GetSubscriptionsByInterface(callbackType);
+                    if (subscriptions != null && subscriptions.ContainsKey(clientId))
+                    {
+                        result = subscriptions[clientId].CallbackObject;
+                    }
                 }
 
                 return result;
@@ -289,15 +296,18 @@ namespace Melbevia.Platform.WcfTransport.Server
         public CallbackInfo GetCallbackInfoForClient(string clientTag, Type callbackType)
         {
             CallbackInfo theCallbackInfo = null;
-            SubscriptionsByClient subscriptions = GetSubscriptionsByInterface(callbackType);
-            if(subscriptions != null)
+            lock (_subscriptions)
             {
-                foreach(var pair in subscriptions)
+                SubscriptionsByClient subscriptions = GetSubscriptionsByInterface(callbackType);
+                if(subscriptions != null)
                 {
-                    if (pair.Value.ClientTag == clientTag)
+                    foreach(var pair in subscriptions)
                     {
-                        theCallbackInfo = pair.Value;
-                        break;
+                        if (pair.Value.ClientTag == clientTag)
+                        {
+                            theCallbackInfo = pair.Value;
+                            break;
+                        }
                     }
                 }
             }
@@ -314,19 +324,22 @@ namespace Melbevia.Platform.WcfTransport.Server
                 // Returns a read-only snapshot of the callback objects, so later adds and removes
                 // do not change a collection already returned. An unknown type gives an empty
                 // collection.
-                SubscriptionsByClient subscriptions = GetSubscriptionsByInterface(callbackType);
-                if (subscriptions != null)
+                lock (_subscriptions)
                 {
-                    List<object> list = new List<object>();
-                    foreach (CallbackInfo callbackInfo in subscriptions.Values)
+                    SubscriptionsByClient subscriptions = GetSubscriptionsByInterface(callbackType);
+                    if (subscriptions != null)
                     {
-                        list.Add(callbackInfo.CallbackObject);
+                        List<object> list = new List<object>();
+                        foreach (CallbackInfo callbackInfo in subscriptions.Values)
+                        {
+                            list.Add(callbackInfo.CallbackObject);
+                        }
+                        return new ReadOnlyCollection<object>(list);
                     }
-                    return new ReadOnlyCollection<object>(list);
-                }
-                else
-                {
-                    return new ReadOnlyCollection<object>(new List<object>());
+                    else
+                    {
+                        return new ReadOnlyCollection<object>(new List<object>());
+                    }
                 }
             }
         }
@@ -337,19 +350,22 @@ namespace Melbevia.Platform.WcfTransport.Server
         /// </summary>
         public IEnumerable<KeyValuePair<Guid, object>> GetEnumerator(Type callbackType)
         {
-            SubscriptionsByClient subscriptions = GetSubscriptionsByInterface(callbackType);
-            if (subscriptions != null)
+            lock (_subscriptions)
             {
-                List<KeyValuePair<Guid, object>> list = new List<KeyValuePair<Guid, object>>();
-                foreach (CallbackInfo callbackInfo in subscriptions.Values)
+                SubscriptionsByClient subscriptions = GetSubscriptionsByInterface(callbackType);
+                if (subscriptions != null)
                 {
-                    list.Add(new KeyValuePair<Guid, object>(callbackInfo.ClientId, callbackInfo.CallbackObject));
+                    List<KeyValuePair<Guid, object>> list = new List<KeyValuePair<Guid, object>>();
+                    foreach (CallbackInfo callbackInfo in subscriptions.Values)
+                    {
+                        list.Add(new KeyValuePair<Guid, object>(callbackInfo.ClientId, callbackInfo.CallbackObject));
+                    }
+                    return new ReadOnlyCollection<KeyValuePair<Guid,object>>(list);
                 }
-                return new ReadOnlyCollection<KeyValuePair<Guid,object>>(list);
-            }
-            else
-            {
-                return new ReadOnlyCollection<KeyValuePair<Guid, object>>(new List<KeyValuePair<Guid,object>>());
+                else
+                {
+                    return new ReadOnlyCollection<KeyValuePair<Guid, object>>(new List<KeyValuePair<Guid,object>>());
+                }
             }
         }
 

@@ -51,6 +51,7 @@ namespace Melbevia.Platform.WcfTransport.Server
 		public override void Dispose()
 		{
 			base.Dispose();
+			StopServices();
 
 			foreach (SingletonService singleton in _singletonServices.Values)
 			{
@@ -64,7 +65,6 @@ namespace Melbevia.Platform.WcfTransport.Server
 				}
 			}
 			SubscriptionManager.Instance.Dispose();
-			StopServices();
 			_singletonServices.Clear();
 		}
 
@@ -307,7 +307,7 @@ namespace Melbevia.Platform.WcfTransport.Server
                         System.Reflection.ConstructorInfo ctor = element.BehaviorType.GetConstructor(new Type[] { });
                         if (ctor != null)
                         {
-                            IServiceBehavior behavior = ctor.Invoke(new object[] { }) as IServiceBehavior;
+                            IServiceBehavior behavior = element.GetType().GetMethod("CreateBehavior", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(element, null) as IServiceBehavior;
                             if (element is ServiceThrottlingElement && behavior is ServiceThrottlingBehavior)
                             {
                                 (behavior as ServiceThrottlingBehavior).MaxConcurrentCalls = (element as ServiceThrottlingElement).MaxConcurrentCalls;
@@ -315,6 +315,12 @@ namespace Melbevia.Platform.WcfTransport.Server
                                 (behavior as ServiceThrottlingBehavior).MaxConcurrentSessions = (element as ServiceThrottlingElement).MaxConcurrentSessions;
                             }
 
+                            // ServiceHost already holds a default ServiceDebugBehavior (and authorization
+                            // behavior); the configured one replaces it, as in the branch below.
+                            if (behavior != null && service.Description.Behaviors.Contains(behavior.GetType()))
+                            {
+                                service.Description.Behaviors.Remove(behavior.GetType());
+                            }
                             service.Description.Behaviors.Add(behavior);
                         }
                     }

@@ -144,7 +144,21 @@ namespace Melbevia.Platform.WcfTransport
 
 				if (null == svcInterface || !svcInterface.RequireExplicitRegistration)
 				{
-					RegisterService(type, filter);
+					if (type.IsInterface)
+					{
+						RegisterService(type, filter);
+					}
+					else
+					{
+						foreach (Type interfaceType in type.GetInterfaces())
+						{
+							ServiceInterfaceAttribute ifaceAttr = GetServiceInterfaceAttribute(interfaceType);
+							if (null == ifaceAttr || !ifaceAttr.RequireExplicitRegistration)
+							{
+								RegisterSingleService(type, interfaceType, filter);
+							}
+						}
+					}
 				}
 			}
 		}

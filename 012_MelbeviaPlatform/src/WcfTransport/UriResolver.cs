@@ -354,7 +354,7 @@ namespace Melbevia.Platform.WcfTransport
                             }
                         }
 
-                        if (hasFormattedAddress)
+                        if (hasFormattedAddress && (uIp.Address.AddressFamily == address.AddressFamily))
                         {
                             byte[] unicastIpv4 = uIp.Address.GetAddressBytes();
                             verified = true;

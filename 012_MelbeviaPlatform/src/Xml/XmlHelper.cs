@@ -129,7 +129,11 @@ namespace Melbevia.Platform.Xml
 
 				if (index > 0)
 				{
-					text = currNode.InnerXml.Substring(0, index).TrimEnd();
+					text = currNode.FirstChild.InnerText.TrimEnd();
+				}
+				else if (index == 0 && currNode.FirstChild.NodeType == XmlNodeType.Element)
+				{
+					text = "";
 				}
 				else
 				{
@@ -236,8 +240,8 @@ namespace Melbevia.Platform.Xml
 					int decimalIndex = dateToFormat.LastIndexOf(".");
 					if (decimalIndex > 0)
 					{
-						resultDate = DateTime.ParseExact(dateToFormat.Substring(0, decimalIndex), "s", null);
-                        resultDate = resultDate.AddMilliseconds(double.Parse("0." + dateToFormat.Substring(decimalIndex + 1), CultureInfo.InvariantCulture) * 1000.0);
+						DateTime parsedDate = DateTime.ParseExact(dateToFormat.Substring(0, decimalIndex), "s", null);
+                        resultDate = parsedDate.AddMilliseconds(double.Parse("0." + dateToFormat.Substring(decimalIndex + 1), CultureInfo.InvariantCulture) * 1000.0);
 						returnValue = true;
 					}
 					else

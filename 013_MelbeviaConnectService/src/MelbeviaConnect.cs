@@ -77,6 +77,7 @@ namespace Melbevia.Connect.Service
 
                 string message = string.Format("Exception thrown in constructor: Type={0}, Message={1} {2}", e.GetType().Name, e.Message, messageToIgnore.ToString());
                 Log.Error(message);
+                throw new InvalidOperationException(message, e);
             }
         }
 
@@ -317,7 +318,8 @@ namespace Melbevia.Connect.Service
             string localhost = ConfigurationManager.AppSettings["LocalServiceHost"];
             string localPortConfig = ConfigurationManager.AppSettings["LocalServicePort"];
             int localPort = 8000;
-            int.TryParse(localPortConfig, out localPort);
+            if (!int.TryParse(localPortConfig, out localPort))
+                localPort = 8000;
 
             bool isSslLocal = false;
             if (ConfigurationManager.AppSettings["LocalServiceUseSsl"] != null &&
@@ -398,7 +400,8 @@ namespace Melbevia.Connect.Service
             string remoteHost = ConfigurationManager.AppSettings["RemoteServiceHost"];
             string remotePortConfig = ConfigurationManager.AppSettings["RemoteServicePort"];
             int remotePort = 8000;
-            int.TryParse(remotePortConfig, out remotePort);
+            if (!int.TryParse(remotePortConfig, out remotePort))
+                remotePort = 8000;
             _remoteServiceRegistry = new WcfServiceRegistry(scheme, remoteHost, remotePort);
 
             // Add behaviors that will be used when building the ServiceRegistry
@@ -567,6 +570,7 @@ namespace Melbevia.Connect.Service
             #endregion
 
             configurationPersistence.UpdateLocalOptions(persistenceContext, localOptions);
+            persistenceContext.Dispose();
 
             #region Log FileSystem Watch Configuration
             if (localOptions.FileDispatchWatchList.Count > 0)
@@ -747,6 +751,7 @@ namespace Melbevia.Connect.Service
                 throw new NullReferenceException("Could not retrieve IConfigurationPersistence or IPersistenceContext");
             }
             configurationPersistence.PopulateDefaultConfigurationData(persistenceContext);
+            persistenceContext.Dispose();
         }
 
         private void StartFileSystemDispatchWatchers()
@@ -754,6 +759,7 @@ namespace Melbevia.Connect.Service
             IConfigurationPersistence configurationPersistence = ProviderFactory.Instance.CreateProvider<IConfigurationPersistence>();
             IPersistenceContext persistenceContext = ProviderFactory.Instance.CreateProvider<IPersistenceContext>();
             LocalConfigurationOptions localOptions = configurationPersistence.GetLocalOptions(persistenceContext);
+            persistenceContext.Dispose();
             if (localOptions == null)
                 throw new NullReferenceException("Unable to retrieve Local Options");
 
@@ -791,6 +797,7 @@ namespace Melbevia.Connect.Service
             IConfigurationPersistence configurationPersistence = ProviderFactory.Instance.CreateProvider<IConfigurationPersistence>();
             IPersistenceContext persistenceContext = ProviderFactory.Instance.CreateProvider<IPersistenceContext>();
             LocalConfigurationOptions localOptions = configurationPersistence.GetLocalOptions(persistenceContext);
+            persistenceContext.Dispose();
             if (localOptions == null)
                 throw new NullReferenceException("Unable to retrieve Local Options");
 
@@ -813,6 +820,7 @@ namespace Melbevia.Connect.Service
             IConfigurationPersistence configurationPersistence = ProviderFactory.Instance.CreateProvider<IConfigurationPersistence>();
             IPersistenceContext persistenceContext = ProviderFactory.Instance.CreateProvider<IPersistenceContext>();
             LocalConfigurationOptions localOptions = configurationPersistence.GetLocalOptions(persistenceContext);
+            persistenceContext.Dispose();
             if (localOptions == null)
                 throw new NullReferenceException("Unable to retrieve Local Options");
             return localOptions;
@@ -825,6 +833,7 @@ namespace Melbevia.Connect.Service
             IConfigurationPersistence configurationPersistence = ProviderFactory.Instance.CreateProvider<IConfigurationPersistence>();
             IPersistenceContext persistenceContext = ProviderFactory.Instance.CreateProvider<IPersistenceContext>();
             configurationPersistence.UpdateLocalOptions(persistenceContext, localOptions);
+            persistenceContext.Dispose();
         }
 
         private bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)

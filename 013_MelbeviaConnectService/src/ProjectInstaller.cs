@@ -30,8 +30,10 @@ namespace Melbevia.Connect.Service
       ServiceInstaller serviceInstaller = sender as ServiceInstaller;
       if (serviceInstaller != null)
       {
-        ServiceController serviceController = new ServiceController(serviceInstaller.ServiceName);
-        serviceController.Start();
+        using (ServiceController serviceController = new ServiceController(serviceInstaller.ServiceName))
+        {
+          serviceController.Start();
+        }
       }
     }
 

@@ -105,8 +105,12 @@ namespace Melbevia.Connect.Service
         }
         finally
         {
-          // Runs even when OnStart or the message loop throws.
-          service.OnStop();
+          // Runs even when OnStart or the message loop throws, unless FormClosing already stopped
+          // the service.
+          if (_service != null)
+          {
+            service.OnStop();
+          }
         }
       }
       else
@@ -125,7 +129,9 @@ namespace Melbevia.Connect.Service
       if (_service != null)
       {
         ((DebugWindow)sender).Text = "Shutting Down...";
-        _service.OnStop();
+        RadConService service = _service;
+        _service = null;
+        service.OnStop();
       }
     }
 

@@ -159,6 +159,7 @@ namespace CyriTo.CustomAction
             // Write log boundary markers
             LogMessage(string.Format("{0} v{1}", Assembly.GetExecutingAssembly().GetName().Name,
                 Assembly.GetExecutingAssembly().GetName().Version.ToString()));
+            CloseLog();
         }
 
         /// <summary>
@@ -309,17 +310,19 @@ namespace CyriTo.CustomAction
                 // so an attended install then ends with no companies file.
                 if (File.Exists(companyEditorExePath))
                 {
-                    Process proc = new Process();
-                    proc.StartInfo.FileName = companyEditorExePath;
-                    proc.StartInfo.Arguments = string.Format("{0}", COMPANY_EDITOR_INSTALL_SWITCH);
+                    using (Process proc = new Process())
+                    {
+                        proc.StartInfo.FileName = companyEditorExePath;
+                        proc.StartInfo.Arguments = string.Format("{0}", COMPANY_EDITOR_INSTALL_SWITCH);
 
-                    LogMessage(string.Format("Starting [{0}] utility with arguments [{1}].", proc.StartInfo.FileName, proc.StartInfo.Arguments));
-                    proc.Start();
-                    // Waiting for input idle and then for exit keeps the install from finishing
-                    // while the editor is still open.
-                    proc.WaitForInputIdle();
-                    proc.WaitForExit();
-                    LogMessage("Company Editor utility exited.");
+                        LogMessage(string.Format("Starting [{0}] utility with arguments [{1}].", proc.StartInfo.FileName, proc.StartInfo.Arguments));
+                        proc.Start();
+                        // Waiting for input idle and then for exit keeps the install from finishing
+                        // while the editor is still open.
+                        proc.WaitForInputIdle();
+                        proc.WaitForExit();
+                        LogMessage("Company Editor utility exited.");
+                    }
                 }
                 else
                 {
@@ -880,6 +883,7 @@ namespace CyriTo.CustomAction
                 if (_logger != null)
                 {
                     _logger.Close();
+                    _logger = null;
                 }
             }
             catch (Exception)

@@ -56,6 +56,9 @@ namespace Melbevia.Retail.IntegrationAgent.Updater {
                     }
                 } catch (Exception ex) {
                     errorMsg = String.Format("Exception updating Integration Agent: {0}", ex.Message);
+                    if (!StartIntegrationAgentService()) {
+                        Log.Error("Unable to start {0} service!", "Melbevia Integration Agent");
+                    }
                 }
             } else {
                 errorMsg = "Unable to ugprade Integration Agent - unable to stop service!";

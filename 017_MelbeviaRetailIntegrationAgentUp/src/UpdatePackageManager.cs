@@ -85,7 +85,10 @@ namespace Melbevia.Retail.IntegrationAgent.Updater {
 
                     AddFileToCopyInfo(entry.Name.Replace("/", @"\"), entry.DateTime);
                 }
-            } catch (Exception) {
+            } catch (Exception ex) {
+                Log.Error("Error extracting package entry [{0}]: {1}", entry.Name, ex.Message);
+                _lastErrorMsg = ex.Message;
+                throw;
             }
         }
 
@@ -260,10 +263,9 @@ namespace Melbevia.Retail.IntegrationAgent.Updater {
         }
 
         public static void Copy(Stream destinationStream, String fileName) {
-            Stream file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
-            Copy(destinationStream, file);
-            file.Close();
-            file.Dispose();
+            using (Stream file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read)) {
+                Copy(destinationStream, file);
+            }
         }
 
         private static void Copy(Stream destinationStream, Stream sourceStream, byte[] buffer) {

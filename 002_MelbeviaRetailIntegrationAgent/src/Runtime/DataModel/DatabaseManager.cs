@@ -92,9 +92,7 @@ namespace Melbevia.Retail.IntegrationAgent.Runtime.DataModel
                             if (!dirHelper.Exists(_globalContext.DirectoryConfig.DataDirectory))
                                 dirHelper.CreateDirectory(_globalContext.DirectoryConfig.DataDirectory);
 
-                            IFileHelper fileHelper = new FileHelper();
-
-                            fileHelper.WriteByteArrayToFile(data, DbPathFileName);
+                            _fileHelper.WriteByteArrayToFile(data, DbPathFileName);
 
                             databaseReady = true;
                         }

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Security;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Melbevia.Retail.IntegrationAgent.Platform.Configuration;
 
 namespace Melbevia.Retail.IntegrationAgent.Platform
@@ -47,6 +48,7 @@ namespace Melbevia.Retail.IntegrationAgent.Platform
         /// <param name="assemblyName">Name of the assembly.</param>
         /// <param name="typeName">Name of the type.</param>
         /// <returns></returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static ILoggingProvider GetLoggingProvider(string assemblyName,
                                                         string typeName)
         {
@@ -144,7 +146,7 @@ namespace Melbevia.Retail.IntegrationAgent.Platform
             }
             catch (SecurityException e)
             {
-                Debug.WriteLine("Error getting logger for class name {0}.", e.ToString());
+                Debug.WriteLine(String.Format("Error getting logger for class name {0}.", e.ToString()));
             }
 
             return GetLogger(moduleName);
@@ -169,7 +171,7 @@ namespace Melbevia.Retail.IntegrationAgent.Platform
                 }
                 catch (FormatException)
                 {
-                    message = messageText + " [FORMATTING ERROR]";
+                    message += messageText + " [FORMATTING ERROR]";
                 }
             }
             else

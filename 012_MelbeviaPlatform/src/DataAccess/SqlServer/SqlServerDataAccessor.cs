@@ -587,11 +587,12 @@ namespace Melbevia.Platform.DataAccess.SqlServer
 			}
 			
 			// now copy the rows to an Array pointing to the rows of the DataTable object
+			int j = 0;
 			for (int i = 0; i < dt.Rows.Count; i++)
 			{
 				if (dt.Rows[i].RowState == DataRowState.Deleted)
 				{
-					delRows[i] = dt.Rows[i];
+					delRows[j++] = dt.Rows[i];
 				}
 			}
 			

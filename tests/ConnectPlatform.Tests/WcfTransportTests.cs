@@ -96,6 +96,12 @@ namespace ConnectPlatform.Tests
         }
 
         [Fact]
+        public void AnIPv6HostIsResolvedBesideIPv4Addresses()
+        {
+            Assert.Null(Record.Exception(() => UriResolver.ResolveUri("http", "2001:db8::ff", 18123)));
+        }
+
+        [Fact]
         public void OneWayCallIsDeliveredOverUdp()
         {
             WithRegistries(() =>

@@ -72,4 +72,26 @@ public class CounterPointCoreServiceModuleTests
             Directory.Delete(root, true);
         }
     }
+
+    // a reload of Companies.ini keeps a company whose alias only changed its case
+    [Fact]
+    public void CompaniesIniReloadKeepsAnAliasWhoseCaseChanged()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "CounterPointCore.Tests." + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        string ini = Path.Combine(dir, "Companies.ini");
+        WriteCompaniesIni(dir, "DemoGolf");
+        var mgr = new CompanyIniFileMgr(new ServiceModuleHost(dir, XElement.Parse("<Instance/>"))) { PathToMonitor = dir };
+        try
+        {
+            Assert.True(mgr.ProcessFile(ini, new FileHelper()));
+            File.WriteAllText(ini, "[Companies]\r\ndemo=Demo Company\r\n\r\n[demo]\r\nConnectionString=Data Source=127.0.0.1;Initial Catalog=OtherGolf;User ID=sa\r\n");
+            Assert.True(mgr.ProcessFile(ini, new FileHelper()));
+            Assert.NotNull(mgr["DEMO"]);
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
 }

@@ -19,8 +19,11 @@ public class LoggingFactoryTests
 
         Assert.True(LoggingFactory.InitializeLogging(new MemoryStream(Encoding.UTF8.GetBytes(xml))));
         LoggingFactory.GetLogger("Checkout").Info("Sale {0} posted", 42);
+        LoggingFactory.GetLogger("Checkout").Info("Sale {1} posted", 42);
         LoggingFactory.ShutdownLogging();
 
         Assert.Contains(":STD: INFO Checkout (0) Sale 42 posted", File.ReadAllText(file));
+        // a message that does not format keeps its id
+        Assert.Contains(":STD: INFO Checkout (0) Sale {1} posted [FORMATTING ERROR]", File.ReadAllText(file));
     }
 }

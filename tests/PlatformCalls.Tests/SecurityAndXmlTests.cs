@@ -16,6 +16,7 @@ public class SecurityAndXmlTests
 
         Assert.NotEqual("Password 123!", crypted);
         Assert.Equal("Password 123!", Encryption.Decrypt(crypted));
+        Assert.Equal("Crème brûlée 5 €", Encryption.Decrypt(Encryption.Encrypt("Crème brûlée 5 €")));
     }
 
     private class Operator : IOperator

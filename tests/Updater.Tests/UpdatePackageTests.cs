@@ -38,12 +38,12 @@ namespace Updater.Tests
             Directory.Delete(_base, true);
         }
 
-        private string MakeZip()
+        private string MakeZip(params Tuple<string, string>[] entries)
         {
             string zipPath = Path.Combine(_base, "SampleServiceApp_2.0.zip");
             using (var zip = new ZipOutputStream(File.Create(zipPath)))
             {
-                foreach (var entry in new[] { Tuple.Create("Manifest.xml", Manifest), Tuple.Create("Bin/SampleServiceApp/SampleServiceApp.dll", "v2"), Tuple.Create("Bin/SampleServiceApp/Keep.config", "v2") })
+                foreach (var entry in entries.Length > 0 ? entries : new[] { Tuple.Create("Manifest.xml", Manifest), Tuple.Create("Bin/SampleServiceApp/SampleServiceApp.dll", "v2"), Tuple.Create("Bin/SampleServiceApp/Keep.config", "v2") })
                 {
                     zip.PutNextEntry(new ZipEntry(entry.Item1));
                     byte[] bytes = Encoding.UTF8.GetBytes(entry.Item2);
@@ -71,6 +71,17 @@ namespace Updater.Tests
             Assert.Equal("v1", File.ReadAllText(Path.Combine(_appDir, "Keep.config")));
             Assert.False(File.Exists(Path.Combine(_appDir, "Old.dll")));
             Assert.False(Directory.Exists(Path.Combine(_base, "Temp", "Updates", "SampleServiceApp")));
+        }
+
+        [Fact]
+        public void AnEntryThatCannotBeExtractedFailsTheUpdate()
+        {
+            // "Sub" is written as a file first, so the folder that "Sub/New.dll" needs cannot be made
+            string zipPath = MakeZip(Tuple.Create("Manifest.xml", Manifest), Tuple.Create("Bin/SampleServiceApp/Sub", "x"), Tuple.Create("Bin/SampleServiceApp/Sub/New.dll", "v2"));
+            var dirConfig = new DirectoryConfig { BinDirectory = Path.Combine(_base, "Bin") };
+            var manager = new UpdatePackageManager(zipPath, dirConfig, new FileHelper(), new DirectoryHelper());
+
+            Assert.ThrowsAny<IOException>(() => manager.ExtractUpdateFiles());
         }
 
         [Fact]

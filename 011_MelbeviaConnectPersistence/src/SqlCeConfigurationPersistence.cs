@@ -475,6 +475,7 @@ namespace Melbevia.Connect.Persistence
             catch (Exception ex) {
                 Log.Warn(ex.Message);
                 Console.WriteLine(ex.Message);
+                throw ex;
             }
 
             return newDestId;
@@ -1285,6 +1286,8 @@ namespace Melbevia.Connect.Persistence
             pm.Add("@LastModifiedTimeStamp", DateTime.Now);
             if (protocolProvider.LastModifiedTimeStamp.HasValue) {
                 pm.Add("@OrigLastModifiedTimeStamp", protocolProvider.LastModifiedTimeStamp.Value);
+            } else {
+                pm.Add("@OrigLastModifiedTimeStamp", DBNull.Value);
             }
         }
         private ProtocolProvider PopulateProtocolProviderObject(DataRow row) {

@@ -801,7 +801,10 @@ namespace Melbevia.Connect.Persistence
                     pkgStatusHistoryType.PackageId = (System.Guid)dr["PackageId"];
                     pkgStatusHistoryType.DestinationId = (int)dr["DestinationId"];
                     pkgStatusHistoryType.Status = (PackageStatusType)(int)dr["Status"];
-                    pkgStatusHistoryType.MessageText = (string)dr["MessageText"];
+                    if (!dr.IsNull("MessageText"))
+                    {
+                        pkgStatusHistoryType.MessageText = (string)dr["MessageText"];
+                    }
                     pkgStatusHistoryType.LastModifiedTimeStamp = (DateTime)dr["LastModifiedTimeStamp"];
                     pkgStatusHistoryTypeList.Add(pkgStatusHistoryType);
                 }

@@ -663,6 +663,7 @@ namespace Melbevia.Connect.Persistence {
             }
             catch (Exception ex) {
                 Log.Error(ex.Message);
+                throw;
             }
             return success;
         }

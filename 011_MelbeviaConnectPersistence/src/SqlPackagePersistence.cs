@@ -770,7 +770,10 @@ namespace Melbevia.Connect.Persistence
                     status.PackageId = (Guid)row["PackageId"];
                     status.DestinationId = (int)row["DestinationId"];
                     status.Status = (PackageStatusType)(int)row["Status"];
-                    status.MessageText = (string)row["MessageText"];
+                    if (!row.IsNull("MessageText"))
+                    {
+                        status.MessageText = (string)row["MessageText"];
+                    }
                     status.LastModifiedTimeStamp = (DateTime)row["LastModifiedTimeStamp"];
 
                     statusCollection.Add(status);
@@ -822,7 +825,10 @@ namespace Melbevia.Connect.Persistence
                     status.PackageId = (Guid)row["PackageId"];
                     status.DestinationId = (int)row["DestinationId"];
                     status.Status = (PackageStatusType)(int)row["Status"];
-                    status.MessageText = (string)row["MessageText"];
+                    if (!row.IsNull("MessageText"))
+                    {
+                        status.MessageText = (string)row["MessageText"];
+                    }
                     status.LastModifiedTimeStamp = (DateTime)row["LastModifiedTimeStamp"];
 
                     statusCollection.Add(status);

@@ -131,6 +131,32 @@ public class ConnectPersistenceTests
         }
     }
 
+    // an inbound package that names its type by id alone, with an empty or no type name, is received
+    [Fact]
+    public void InboundPackageWithOnlyATypeIdIsReceived()
+    {
+        NewDatabase();
+        AddDestinationAndType("MelbeviaHost", "Order");
+        IPackagePersistence persistence = ProviderFactory.Instance.CreateProvider<IPackagePersistence>();
+        foreach (string name in new[] { string.Empty, null })
+        {
+            Package package = new Package();
+            package.PackageId = Guid.NewGuid();
+            package.SenderId = "MelbeviaHost";
+            package.PackageTypeName = name;
+            package.PayloadTypeId = PayloadType.Message;
+            package.Payload = "<order id='1'/>";
+            using (IPersistenceContext context = Context())
+            using (PersistenceTransactionScope transaction = context.CreateTransactionScope())
+            {
+                package.PackageTypeId = Config.GetPackageType(context, "Order").PackageTypeId;
+                Assert.NotEqual(Guid.Empty, persistence.ReceivePackage(context, package));
+                transaction.Complete();
+            }
+            Assert.Equal("Order", package.PackageTypeName);
+        }
+    }
+
     private static Package Dispatch(string payload)
     {
         Package package = new Package();

@@ -36,13 +36,13 @@ namespace Melbevia.Connect.Wcf.Bindings
         }
 
         /// <summary>
-        /// Initialize runs after the base constructor, so its timeouts replace any set there;
+        /// Initialize runs after the named remoteFileHttpBinding entry is applied, so its timeouts replace any set there;
         /// CreateBindingElements also builds its own collection from this class's fields rather
         /// than from the base's elements.
         /// </summary>
         public RemoteFileHttpBinding(string configName)
-            : base(configName)
         {
+            ApplyConfiguration(configName);
             Initialize();
         }
 
@@ -140,7 +140,7 @@ namespace Melbevia.Connect.Wcf.Bindings
         private void ApplyConfiguration(string configurationName)
         {
             BindingsSection section = 
-                (BindingsSection)ConfigurationManager.GetSection("system.serviceModel/bindings/");
+                (BindingsSection)ConfigurationManager.GetSection("system.serviceModel/bindings");
             RemoteFileHttpBindingCollectionElement collection =
                 (RemoteFileHttpBindingCollectionElement)section["remoteFileHttpBinding"];
             // A null element means there is no binding of that name, and the error text then

@@ -28,13 +28,13 @@ namespace Melbevia.Connect.Wcf.Bindings
         }
 
         /// <summary>
-        /// Initialize runs after the base constructor has loaded the named configuration. Its fixed
+        /// Initialize runs after the named remoteWSHttpBinding entry is applied. Its fixed
         /// timeouts, size limit, quotas and security mode therefore replace whatever that
         /// configuration set.
         /// </summary>
         public RemoteWSHttpBinding(string configName)
-            : base(configName)
         {
+            ApplyConfiguration(configName);
             Initialize();
         }
 
@@ -102,7 +102,7 @@ namespace Melbevia.Connect.Wcf.Bindings
             // Locate the binding section in the configuration file.
             System.ServiceModel.Configuration.BindingsSection section =
                     (System.ServiceModel.Configuration.BindingsSection)
-                    ConfigurationManager.GetSection("system.serviceModel/bindings/");
+                    ConfigurationManager.GetSection("system.serviceModel/bindings");
 
             RemoteWSHttpBindingCollectionElement collection =
                 (RemoteWSHttpBindingCollectionElement)section["remoteWSHttpBinding"];

@@ -256,6 +256,7 @@ namespace CompanyEditor.Model
                         MessageBox.Show(message, "Error", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
                     }
                 }
+                folderBrowserDialog.Dispose();
             }
             catch (Exception ex)
             {

@@ -129,6 +129,15 @@ public class LogViewerTests : IClassFixture<LogFolderFixture>
         Assert.Equal(6, f.Shown(() => m.FilterToDateActive = false).Count);
     }
 
+    // A :STD: line with no "(N)" before its text keeps the whole text, error number 0.
+    [Fact]
+    public void TextLineWithoutErrorNumberKeepsItsText()
+    {
+        LogTextMsg msg = new LogTextMsg();
+        msg.Parse(":STD: 2024-01-02T03:04:05.12345 INFO 7 Sales Posting done".Split(new[] { ' ' }, 6));
+        Assert.Equal(new object[] { 0, "Posting done" }, new object[] { msg.ErrorNumber, msg.TextMessage });
+    }
+
     // A request line gives its parameters and URL; a response keeps a result with spaces; a UI line its fields.
     [Fact]
     public void WebAndUiLinesParseIntoTheirFields()

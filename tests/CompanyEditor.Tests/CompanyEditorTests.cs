@@ -45,7 +45,7 @@ public class CompanyEditorTests
         return new StreamWriter(Path.Combine(Path.GetTempPath(), "CompanyEditor.Tests.log"), true);
     }
 
-    // J1: /install - the editor finds the top level directories, preselects the default company and saves it.
+    // /install - the editor finds the top level directories, preselects the default company and saves it.
     [Fact]
     public void SingleCompanyModelFindsTopLevelDirsAndSavesTheChosenCompany()
     {
@@ -79,7 +79,7 @@ public class CompanyEditorTests
         Assert.Equal(new[] { "False", "False", "False" }, new[] { "CustomerConnect", "SmartAlerts", "NROIntegration" }.Select(x => (string)company.Attribute(x)));
     }
 
-    // J2: the multi-company model loads Companies.xml (merged with the INI files), adds, deletes and saves.
+    // The multi-company model loads Companies.xml (merged with the INI files), adds, deletes and saves.
     [Fact]
     public void MultiCompanyModelLoadsAddsDeletesAndSaves()
     {

@@ -29,7 +29,7 @@ public class ConnectModelTests
         }
     }
 
-    // J6/J10: a package travels to the local and remote WCF services as a data contract.
+    // A package travels to the local and remote WCF services as a data contract.
     [Fact]
     public void PackageRoundTripsThroughTheDataContractSerializer()
     {
@@ -55,7 +55,7 @@ public class ConnectModelTests
         AssertSame(package, (Package)formatter.Deserialize(stream));
     }
 
-    // J6/J9: an acknowledgement travels as a system package payload and picks its processor.
+    // An acknowledgement travels as a system package payload and picks its processor.
     [Fact]
     public void SystemMessageReadsBackAsItsOwnType()
     {
@@ -69,7 +69,7 @@ public class ConnectModelTests
         Assert.Equal(typeof(IPackageProcessorPackageStatus), back.ProcessorType);
     }
 
-    // J12: a file notification names the file to fetch and the download processor.
+    // A file notification names the file to fetch and the download processor.
     [Fact]
     public void FileToDownloadMessageReadsBack()
     {
@@ -99,7 +99,7 @@ public class ConnectModelTests
         Assert.NotEqual(PackageStatusType.New, PackageStatusType.Failure);
     }
 
-    // J9: a package the destination accepted is not sent again; one it did not answer is.
+    // A package the destination accepted is not sent again; one it did not answer is.
     [Fact]
     public void DestinationAnswerDecidesWhetherAPackageIsSentAgain()
     {
@@ -108,7 +108,7 @@ public class ConnectModelTests
         Assert.Equal(PackageStatusType.Error, Package.TranslateDestinationStatus(PackageStatusType.Pending, PackageStatusType.Error));
     }
 
-    // J10: the remote host encrypts the session keys with the sender's public key; the sender restores them.
+    // The remote host encrypts the session keys with the sender's public key; the sender restores them.
     [Fact]
     public void SessionKeysAreRestoredWithTheSendersKeyPair()
     {

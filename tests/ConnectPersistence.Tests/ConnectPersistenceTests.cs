@@ -83,7 +83,7 @@ public class ConnectPersistenceTests
         }
     }
 
-    // M3: a destination and a package type are created and read back from a new database.
+    // A destination and a package type are created and read back from a new database.
     [Fact]
     public void DestinationAndPackageTypeAreStoredAndReadBack()
     {
@@ -105,7 +105,7 @@ public class ConnectPersistenceTests
         }
     }
 
-    // M2 -> M4: a package dispatched through PackageServices (as the agent calls it) is stored as Pending for the
+    // A package dispatched through PackageServices (as the agent calls it) is stored as Pending for the
     // type's destination, and the contact engine's query for that destination returns it.
     [Fact]
     public void DispatchedPackageIsPendingForTheContactEngine()
@@ -168,7 +168,7 @@ public class ConnectPersistenceTests
         return package;
     }
 
-    // M4/M5: the contact engine sends pending packages to a file: destination (LocalFileCopyProtocolProvider,
+    // The contact engine sends pending packages to a file: destination (LocalFileCopyProtocolProvider,
     // whose GetMessage answers NotSupported), ends that contact and serves the next one.
     [Fact]
     public void ContactEngineCopiesPendingPackagesToAFolderDestination()
@@ -204,7 +204,7 @@ public class ConnectPersistenceTests
         }
     }
 
-    // M6: the purge as the service registers it (PurgeManager over the SQL CE persistence), with purge days 0: a
+    // The purge as the service registers it (PurgeManager over the SQL CE persistence), with purge days 0: a
     // delivered file package goes with its outbound file, a pending one and its file stay.
     [Fact]
     public void PurgeRemovesDeliveredPackagesAndTheirFilesAndKeepsPendingOnes()
@@ -252,7 +252,7 @@ public class ConnectPersistenceTests
         Assert.True(File.Exists(packages[1].PayloadPath));
     }
 
-    // M4: a destination's contact schedule ("min hour dom month dow", entries split by '/') says when a contact is due.
+    // A destination's contact schedule ("min hour dom month dow", entries split by '/') says when a contact is due.
     [Fact]
     public void ContactScheduleSaysWhenAContactIsDue()
     {
@@ -266,7 +266,7 @@ public class ConnectPersistenceTests
         Assert.True(operation.IsTimeForContact(new DateTime(2024, 3, 11, 11, 59, 0), TimeSpan.FromMinutes(1)));
     }
 
-    // M5: the sender's credentials carry its public key; session keys the destination encrypts with it are
+    // The sender's credentials carry its public key; session keys the destination encrypts with it are
     // restored by SessionInfo.DecryptKeys, and a payload encrypted with them reads back at the destination.
     [Fact]
     public void SessionKeysSentForThePublicKeyDecryptThePayload()

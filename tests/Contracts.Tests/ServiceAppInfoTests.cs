@@ -5,7 +5,7 @@ using Xunit;
 
 public class ServiceAppInfoTests
 {
-    // A6: the service-management client receives ServiceAppInfo through the DataContractSerializer.
+    // The service-management client receives ServiceAppInfo through the DataContractSerializer.
     [Fact]
     public void ServiceAppInfoRoundTripsWithItsChildren()
     {

@@ -24,7 +24,7 @@ public class CounterPointCoreServiceModuleTests
         return list.Select(d => new Dictionary<string, string>(d)).ToList();
     }
 
-    // C1: one refresh reads the companies of the top level dir named in Companies.xml, checks the features (the
+    // One refresh reads the companies of the top level dir named in Companies.xml, checks the features (the
     // licence server does not answer: they stay off), rewrites Companies.xml and publishes the company info and
     // the agent's site key list; a change to Companies.ini is picked up on the next run.
     [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 public class CyriToCustomActionTests
 {
-    // J1: a silent install (UILevel=2) writes Companies.xml from the CounterPoint hosted-app settings.
+    // A silent install (UILevel=2) writes Companies.xml from the CounterPoint hosted-app settings.
     [Fact]
     public void SilentInstallWritesCompaniesXmlFromHostedAppSettings()
     {

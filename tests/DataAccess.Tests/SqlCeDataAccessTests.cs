@@ -57,7 +57,7 @@ public class SqlCeDataAccessTests
         return table.Rows[0];
     }
 
-    // P4: through DataConnectionManager and SqlCeDataAccessor, rows are inserted, read back, updated and
+    // Through DataConnectionManager and SqlCeDataAccessor, rows are inserted, read back, updated and
     // deleted in a transaction on the SQLite file; a rolled-back transaction leaves no row.
     [Fact]
     public void SqlCeConnectionWritesAndReadsRowsInTransactions()

@@ -87,7 +87,7 @@ public class LogViewerTests : IClassFixture<LogFolderFixture>
         f = fixture;
     }
 
-    // L1: Start reads every file of the folder and parses each :STD:, :WEB: and :UI: line.
+    // Start reads every file of the folder and parses each :STD:, :WEB: and :UI: line.
     [Fact]
     public void StartedManagerParsesEveryLineOfTheFolder()
     {

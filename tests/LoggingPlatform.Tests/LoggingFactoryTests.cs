@@ -6,7 +6,7 @@ using Xunit;
 
 public class LoggingFactoryTests
 {
-    // P1: a program initializes the facade from its log4net XML and writes through ILogger.
+    // A program initializes the facade from its log4net XML and writes through ILogger.
     [Fact]
     public void InitializedFactoryWritesThroughItsFileAppender()
     {

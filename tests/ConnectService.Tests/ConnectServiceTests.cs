@@ -33,11 +33,11 @@ public class ConnectServiceFixture : IDisposable
     public ConnectServiceFixture()
     {
         string build = AppDomain.CurrentDomain.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(build, "013_MelbeviaConnectService")))
+        while (!Directory.Exists(Path.Combine(build, "Melbevia.Connect.Service")))
         {
             build = Path.GetDirectoryName(build.TrimEnd(Path.DirectorySeparatorChar));
         }
-        build = Path.Combine(build, "013_MelbeviaConnectService", "bin", "Debug");
+        build = Path.Combine(build, "Melbevia.Connect.Service", "bin", "Debug");
         Directory.CreateDirectory(Folder);
         foreach (string file in Directory.GetFiles(build).Where(f => f.EndsWith(".dll") || f.Contains(".exe")))
         {

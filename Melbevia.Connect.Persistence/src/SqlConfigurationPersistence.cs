@@ -498,7 +498,7 @@ namespace Melbevia.Connect.Persistence {
                 pm.Add("@DestinationName", packageDest.DestinationName);
                 pm.Add("@Url", packageDest.Url);
                 if (packageDest.ProtocolTypeId.HasValue) {
-                    pm.Add("@ProtocolTypeId", (int)packageDest.ProtocolTypeId.Value);
+                    pm.Add("@ProtocolTypeId", packageDest.ProtocolTypeId.Value);
                 }
                 else {
                     pm.Add("@ProtocolTypeId", null);
@@ -646,7 +646,7 @@ namespace Melbevia.Connect.Persistence {
                 pm.Add("@DestinationName", packageDest.DestinationName);
                 pm.Add("@Url", packageDest.Url);
                 if (packageDest.ProtocolTypeId.HasValue) {
-                    pm.Add("@ProtocolTypeId", (int)packageDest.ProtocolTypeId.Value);
+                    pm.Add("@ProtocolTypeId", packageDest.ProtocolTypeId.Value);
                 }
                 else {
                     pm.Add("@ProtocolTypeId", null);

@@ -43,8 +43,7 @@ namespace Melbevia.Connect.Persistence
 
 		public PersistenceTransactionScope CreateTransactionScope()
 		{
-			PersistenceTransactionScope scope = new PersistenceTransactionScope(new TransactionScope());
-			return scope;
+			return new PersistenceTransactionScope(new TransactionScope());
 		}
 		public void OpenDBConnection()
 		{

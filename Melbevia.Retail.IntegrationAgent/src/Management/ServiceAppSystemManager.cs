@@ -121,8 +121,7 @@ namespace Melbevia.Retail.IntegrationAgent.Management
                 Log.LogException(currentMethodName, ex);
             }
 
-            var result = discoveredApps.ToArray();
-            return result;
+            return discoveredApps.ToArray();
         }
 
         /// <summary>

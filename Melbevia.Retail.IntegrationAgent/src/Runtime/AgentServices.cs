@@ -22,22 +22,19 @@ namespace Melbevia.Retail.IntegrationAgent.Runtime
 
         public bool DispatchPackage(Package package)
         {
-            PackageServices ps = new PackageServices();
-            ps.DispatchPackageSingleDestination(package, "MelbeviaHost");
+            new PackageServices().DispatchPackageSingleDestination(package, "MelbeviaHost");
             return true;
         }
 
         public bool SetPackageProcessingStatus(Guid packageId, bool processedSuccessfully, string message)
         {
-            PackageServices ps = new PackageServices();
-            ps.AcknowledgeInboundPackage(packageId, processedSuccessfully ? PackageStatusType.Success : PackageStatusType.Failure, message);
+            new PackageServices().AcknowledgeInboundPackage(packageId, processedSuccessfully ? PackageStatusType.Success : PackageStatusType.Failure, message);
             return true;
         }
 
         public string GetCrossServiceApplicationContext(string serviceApplicationName, string key)
         {
-            var returnVal = _mainApp.ServiceAppSystemManager.GetContext(serviceApplicationName, key);
-            return returnVal;
+            return _mainApp.ServiceAppSystemManager.GetContext(serviceApplicationName, key);
         }
 
         public void SetCrossServiceApplicationContext(string serviceApplicationName, string key, string value)

@@ -45,8 +45,7 @@ namespace Melbevia.Retail.IntegrationAgent.Runtime
         {
             get
             {
-                var apiVersion = typeof(IGlobalContext).Assembly.GetName().Version;
-                return apiVersion;
+                return typeof(IGlobalContext).Assembly.GetName().Version;
             }
         }
 

@@ -192,8 +192,7 @@ namespace Melbevia.Retail.IntegrationAgent.Runtime
 
         public ISystemMessageResult CreateSystemMessageResult(bool isSuccess, string result)
         {
-            ISystemMessageResult commResult = new ProcessSystemMessageResult() { IsSuccess = isSuccess, MessageResultString = result };
-            return commResult;
+            return new ProcessSystemMessageResult() { IsSuccess = isSuccess, MessageResultString = result };
         }
 
 

@@ -60,8 +60,7 @@ namespace Melbevia.Connect.Wcf.Bindings
             {
                 // Returned unchanged from the base, so a configuration entry accepts no attributes
                 // beyond the standard ones.
-                ConfigurationPropertyCollection properties = base.Properties;
-                return properties;
+                return base.Properties;
             }
         }
 

@@ -173,7 +173,7 @@ namespace Melbevia.Retail.CounterPointCore
                     {
                         var companyInfo = new SerializableDictionary<string, string>();
                         string siteKey;
-                        if (company.SiteType > 0)
+                        if (company.SiteType > (int)CounterPointSiteType.Single)
                         {//remote
                             siteKey = string.Format("{0}_{1}", company.SerialNumber, company.CompanyAlias);
                         }
@@ -249,7 +249,7 @@ namespace Melbevia.Retail.CounterPointCore
             var lapsedTime = currentTimeStamp.Subtract(_lastFeatureCheckTimeStamp);
             if (lapsedTime.TotalSeconds >= (_configManager.Config.FeatureCheckMinutes * 60))
             {
-                var hubCompanies = _companiesXmlFileMgr.TopLevelManagers.Where(x => x.SiteType == 0).ToList();
+                var hubCompanies = _companiesXmlFileMgr.TopLevelManagers.Where(x => x.SiteType == (int)CounterPointSiteType.Single).ToList();
                 if (hubCompanies.Count > 0)
                 {
                     Log.Info("Updating features...");

@@ -25,7 +25,7 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
             {
                 try
                 {
-                    TimeSpan timeout = TimeSpan.FromSeconds(30.0);
+                    TimeSpan timeout = TimeSpan.FromSeconds(ServiceWaitTimeout);
                     this._serviceControllerHelper.Stop();
                     this._serviceControllerHelper.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
                     flag = (this._serviceControllerHelper.Status == ServiceControllerStatus.Stopped);
@@ -73,7 +73,7 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
 			});
             try
             {
-                TimeSpan timeout = TimeSpan.FromSeconds(30.0);
+                TimeSpan timeout = TimeSpan.FromSeconds(ServiceWaitTimeout);
                 this._serviceControllerHelper.Start();
                 this._serviceControllerHelper.WaitForStatus(ServiceControllerStatus.Running, timeout);
                 flag = (this._serviceControllerHelper.Status == ServiceControllerStatus.Running);

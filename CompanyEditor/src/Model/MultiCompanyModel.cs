@@ -123,7 +123,7 @@ namespace CompanyEditor.Model
 
             topLevelDirectoriesElement = new XElement("TopLevelDirectories");
 
-            TopLevelDirectories.Where(x => x.SiteType > 0).ToList().ForEach(x =>
+            TopLevelDirectories.Where(x => x.SiteType > (int)Common.SITE_TYPE.SINGLECO).ToList().ForEach(x =>
             {
                 this.AddTopLevelDirectoryElement(topLevelDirectoriesElement, x, true);
             });

@@ -15,7 +15,7 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
         }
         public bool StopService()
         {
-            bool flag = false;
+            bool stopped = false;
             Log.Info("Attempting to stop the {0} service [Status={1}]", new object[]
 			{
 				"Melbevia Integration Agent", 
@@ -28,7 +28,7 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
                     TimeSpan timeout = TimeSpan.FromSeconds(ServiceWaitTimeout);
                     this._serviceControllerHelper.Stop();
                     this._serviceControllerHelper.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
-                    flag = (this._serviceControllerHelper.Status == ServiceControllerStatus.Stopped);
+                    stopped = (this._serviceControllerHelper.Status == ServiceControllerStatus.Stopped);
                 }
                 catch (Exception ex)
                 {
@@ -46,7 +46,7 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
 					"Melbevia Integration Agent"
 				});
             }
-            if (flag)
+            if (stopped)
             {
                 Log.Info("The {0} service was successfully stopped.", new object[]
 				{
@@ -61,11 +61,11 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
 					this._serviceControllerHelper.Status
 				});
             }
-            return flag;
+            return stopped;
         }
         internal bool StartService()
         {
-            bool flag = false;
+            bool started = false;
             Log.Info("Attempting to start the {0} service [Status={1}]", new object[]
 			{
 				"Melbevia Integration Agent", 
@@ -76,7 +76,7 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
                 TimeSpan timeout = TimeSpan.FromSeconds(ServiceWaitTimeout);
                 this._serviceControllerHelper.Start();
                 this._serviceControllerHelper.WaitForStatus(ServiceControllerStatus.Running, timeout);
-                flag = (this._serviceControllerHelper.Status == ServiceControllerStatus.Running);
+                started = (this._serviceControllerHelper.Status == ServiceControllerStatus.Running);
             }
             catch (Exception ex)
             {
@@ -86,7 +86,7 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
 					ex.Message
 				});
             }
-            if (flag)
+            if (started)
             {
                 Log.Info("The {0} service was successfully started.", new object[]
 				{
@@ -101,7 +101,7 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
 					this._serviceControllerHelper.Status
 				});
             }
-            return flag;
+            return started;
         }
         private static ILogger Log
         {

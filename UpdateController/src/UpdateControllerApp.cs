@@ -20,14 +20,14 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
         }
         public bool Run()
         {
-            string text = Path.GetFileName(Assembly.GetExecutingAssembly().Location) + ".config";
-            if (!File.Exists(text))
+            string configFileName = Path.GetFileName(Assembly.GetExecutingAssembly().Location) + ".config";
+            if (!File.Exists(configFileName))
             {
-                throw new ApplicationException(string.Format("Unable to find {0} config file!", text));
+                throw new ApplicationException(string.Format("Unable to find {0} config file!", configFileName));
             }
-            string text2 = XElement.Parse(File.ReadAllText(text)).ToString(SaveOptions.DisableFormatting);
+            string configXml = XElement.Parse(File.ReadAllText(configFileName)).ToString(SaveOptions.DisableFormatting);
             this.SetWorkingDirectory();
-            this.InitializeLogging(text2);
+            this.InitializeLogging(configXml);
             Log.Info("=============== Starting Update Controller version {0} for update package {1} ===============", new object[]
 			{
 				Assembly.GetExecutingAssembly().GetName().Version, 
@@ -35,10 +35,10 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
 			});
             try
             {
-                string text3 = Environment.CurrentDirectory;
-                text3 = text3.Substring(0, text3.LastIndexOf(Path.DirectorySeparatorChar));
-                text3 = text3.Substring(0, text3.LastIndexOf(Path.DirectorySeparatorChar));
-                UpdateControllerDirectoryConfig directoryConfig = new UpdateControllerDirectoryConfig(text3);
+                string agentBaseDir = Environment.CurrentDirectory;
+                agentBaseDir = agentBaseDir.Substring(0, agentBaseDir.LastIndexOf(Path.DirectorySeparatorChar));
+                agentBaseDir = agentBaseDir.Substring(0, agentBaseDir.LastIndexOf(Path.DirectorySeparatorChar));
+                UpdateControllerDirectoryConfig directoryConfig = new UpdateControllerDirectoryConfig(agentBaseDir);
                 Log.Info("Update Controller running from {0} directory.", new object[]
 				{
 					Environment.CurrentDirectory
@@ -58,21 +58,21 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
         }
         private void SetWorkingDirectory()
         {
-            string text = string.Empty;
+            string assemblyLocation = string.Empty;
             Assembly entryAssembly = Assembly.GetEntryAssembly();
             if (entryAssembly != null)
             {
-                text = entryAssembly.Location;
+                assemblyLocation = entryAssembly.Location;
             }
             else
             {
                 entryAssembly = Assembly.GetExecutingAssembly();
                 if (entryAssembly != null)
                 {
-                    text = entryAssembly.Location;
+                    assemblyLocation = entryAssembly.Location;
                 }
             }
-            string directoryName = Path.GetDirectoryName(text);
+            string directoryName = Path.GetDirectoryName(assemblyLocation);
             if (!Environment.CurrentDirectory.Equals(directoryName, StringComparison.InvariantCultureIgnoreCase))
             {
                 Environment.CurrentDirectory = directoryName;

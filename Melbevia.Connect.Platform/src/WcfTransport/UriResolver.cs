@@ -406,8 +406,8 @@ namespace Melbevia.Platform.WcfTransport
                 (ifs.Length > 0))
             {
                 // Assume first NIC is one we want
-                NetworkInterface nedInterface = ifs[0];
-                nicAddress = GetFirstAddressForNIC(nedInterface);
+                NetworkInterface firstInterface = ifs[0];
+                nicAddress = GetFirstAddressForNIC(firstInterface);
             }
             return nicAddress;
         }

@@ -26,6 +26,7 @@ namespace Melbevia.Connect.Services.Local
             _watcher.NotifyFilter = NotifyFilters.LastAccess | NotifyFilters.LastWrite
                 | NotifyFilters.FileName | NotifyFilters.DirectoryName;
             _watcher.Changed += new FileSystemEventHandler(OnChanged);
+            _watcher.Created += new FileSystemEventHandler(OnChanged);
 
 
             Initialize();
@@ -86,7 +87,7 @@ namespace Melbevia.Connect.Services.Local
                 string sFolderToWatch = "";
                 if (e != null)
                 {
-                    sFolderToWatch = Path.GetDirectoryName(e.FullPath);
+                    sFolderToWatch = Path.GetDirectoryName(Path.Combine(_watcher.Path, e.Name));
                 }
                 else
                 {

@@ -524,9 +524,9 @@ namespace Melbevia.Platform.Logging.LogViewer
         {
             lock (m_LogFiles)
             {
-                if (m_Running && !m_LogFiles.ContainsKey(e.FullPath.ToLower(CultureInfo.InvariantCulture)))
+                if (m_Running && !m_LogFiles.ContainsKey(Path.Combine(m_LogFilePath, e.Name).ToLower(CultureInfo.InvariantCulture)))
                 {
-                    LogFile logFile = AddFileToProcess(new FileInfo(e.FullPath));
+                    LogFile logFile = AddFileToProcess(new FileInfo(Path.Combine(m_LogFilePath, e.Name)));
                     if (logFile != null)
                     {
                         logFile.Start();

@@ -55,7 +55,7 @@ namespace Melbevia.Retail.CounterPointCore.Platform.Utility
 
         public void OnFileChanged(object sender, FileSystemEventArgs e)
         {
-            ProcessFile(e.FullPath, new FileHelper());
+            ProcessFile(Path.Combine(PathToMonitor, e.Name), new FileHelper());
         }
 
         /// <summary>

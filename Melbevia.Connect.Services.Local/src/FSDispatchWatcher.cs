@@ -77,6 +77,12 @@ namespace Melbevia.Connect.Services.Local
                     return;
                 }
 
+                if (_activator == null)
+                {
+                    Log.Error("Activator is still NULL.");
+                    return;
+                }
+
 
                 if (options.OutboundPackagePath == string.Empty)
                 {

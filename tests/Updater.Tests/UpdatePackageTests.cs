@@ -100,6 +100,9 @@ namespace Updater.Tests
 
             Assert.False(accepted);
             Assert.False(File.Exists(downloadPath));
+            // nor one that comes without a checksum
+            Assert.False((bool)download.Invoke(module, new object[] { new Uri(zipPath).AbsoluteUri, downloadPath, "" }));
+            Assert.False(File.Exists(downloadPath));
         }
     }
 }

@@ -331,7 +331,7 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
                         computedHash = BitConverter.ToString(md5.ComputeHash(packageDataStream)).Replace("-", "").ToLower();
                     }
 
-                    if (!string.IsNullOrEmpty(checksum) && !string.Equals(computedHash, checksum.Trim(), StringComparison.OrdinalIgnoreCase))
+                    if (string.IsNullOrEmpty(checksum) || !string.Equals(computedHash, checksum.Trim(), StringComparison.OrdinalIgnoreCase))
                     {
                         Log.Error("Checksum mismatch for upgrade package [{0}] - expected [{1}], computed [{2}]", downloadPath, checksum, computedHash);
                         DeleteUpgradePackage(downloadPath);

@@ -20,13 +20,13 @@ namespace Melbevia.Retail.IntegrationAgent.Updater
         }
         public bool Run()
         {
+            this.SetWorkingDirectory();
             string configFileName = Path.GetFileName(Assembly.GetExecutingAssembly().Location) + ".config";
             if (!File.Exists(configFileName))
             {
                 throw new ApplicationException(string.Format("Unable to find {0} config file!", configFileName));
             }
             string configXml = XElement.Parse(File.ReadAllText(configFileName)).ToString(SaveOptions.DisableFormatting);
-            this.SetWorkingDirectory();
             this.InitializeLogging(configXml);
             Log.Info("=============== Starting Update Controller version {0} for update package {1} ===============", new object[]
 			{

@@ -101,6 +101,9 @@ public class CompanyEditorTests
 
             model.Add(second);
             model.SelectedTopLevelDir.Companies[1].IsActive = true;
+            // a company of a directory that is not the selected one: its own single-company site keeps one active
+            loaded.Companies[1].IsActive = true;
+            Assert.Equal(new[] { false, true }, loaded.Companies.Select(x => x.IsActive));
             model.SelectedTopLevelDir = loaded;
             model.Delete();
             Assert.True(model.IsDirty);

@@ -37,8 +37,7 @@ namespace CompanyEditor.Model
     {
         #region Instance Fields
         /// <summary>
-        /// Backing field for the current selection; OnCompanyPropertyChanged reads its site type
-        /// and company list when enforcing a single active company.
+        /// Backing field for the current selection.
         /// </summary>
         TopLevelDirectory _selectedTopLevelDir;
         /// <summary>
@@ -473,20 +472,21 @@ namespace CompanyEditor.Model
         /// becomes active, the others with a different name, compared case-insensitively, are set
         /// inactive. Each such change re-enters this handler with IsActive false, which only marks
         /// dirty, so there is no further cascade. The site type and company list used are those of
-        /// SelectedTopLevelDir.
+        /// the top level directory that holds the changed company.
         /// </summary>
         protected virtual void OnCompanyPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             this.IsDirty = true;
+            Company changedCompany = (Company)sender;
+            TopLevelDirectory companyTopLevelDir = this.TopLevelDirectories.First(x => x.Companies.Contains(changedCompany));
 
             // Check to see if this is a single site, then uncheck all active companies other than the changed one 
-            if (e.PropertyName.ToUpper().CompareTo("IsActive".ToUpper()) == 0 && this.SelectedTopLevelDir.SiteType == (int)Common.SITE_TYPE.SINGLECO)
+            if (e.PropertyName.ToUpper().CompareTo("IsActive".ToUpper()) == 0 && companyTopLevelDir.SiteType == (int)Common.SITE_TYPE.SINGLECO)
             {
-                Company changedCompany = (Company)sender;
                 if (changedCompany.IsActive)
                 {
                     // If we made it active then uncheck others
-                    this.SelectedTopLevelDir.Companies
+                    companyTopLevelDir.Companies
                         .Where(x => x.Name.ToUpper().CompareTo(changedCompany.Name.ToUpper()) != 0)
                         .ToList()
                         .ForEach(x => x.IsActive = false);

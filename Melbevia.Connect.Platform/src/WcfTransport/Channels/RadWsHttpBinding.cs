@@ -16,8 +16,6 @@ namespace Melbevia.Platform.WcfTransport.Channels {
         private bool _isConfigured = false;
 
         public override System.ServiceModel.Channels.BindingElementCollection CreateBindingElements() {
-            
-            BindingElementCollection b = base.CreateBindingElements();
 
             if (!_isConfigured) {
 
@@ -32,6 +30,8 @@ namespace Melbevia.Platform.WcfTransport.Channels {
                 this.Security.Mode = SecurityMode.None;
 
             }
+
+            BindingElementCollection b = base.CreateBindingElements();
 
             return b;
         }

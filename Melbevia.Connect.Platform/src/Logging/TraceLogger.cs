@@ -71,6 +71,10 @@ namespace Melbevia.Platform.Logging
             {
                 ((DotNetLogger)instance).Message(info);
             }
+            else
+            {
+                instance.Info(info);
+            }
 		}
 
 		/// <summary>
@@ -84,6 +88,10 @@ namespace Melbevia.Platform.Logging
             if (instance is DotNetLogger)
             {
                 ((DotNetLogger)instance).Message(format, args);
+            }
+            else
+            {
+                instance.Info(format, args);
             }
 		}
 
